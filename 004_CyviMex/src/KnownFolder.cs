@@ -1,0 +1,15 @@
+namespace CyviMex {
+	public enum KnownFolder {
+		Contacts,
+		Desktop,
+		Documents,
+		Downloads,
+		Favorites,
+		Links,
+		Music,
+		Pictures,
+		SavedGames,
+		SavedSearches,
+		Videos,
+	}
+}
