@@ -1,4 +1,4 @@
-using CyviMex.DB.Sqlite.Library;
+using static CyviMex.DB.Sqlite.Library;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -18,8 +18,15 @@ namespace CyviMex.Common
         /// </summary>
         private const string APP_ID = "VelnoMex.CyviMex";
 
+        private CyviMex.UI.MainWindow mainWindow;
+
         public Toast()
         {
+        }
+
+        public Toast(CyviMex.UI.MainWindow mainWindow)
+        {
+            this.mainWindow = mainWindow;
         }
 
         /// <summary>
@@ -33,6 +40,30 @@ namespace CyviMex.Common
             args.Add("actvalue", fname);
 
             Send("ラジオの録音終了", item.title, args);
+        }
+
+        /// <summary>
+        /// タイムフリー・聴き逃しのダウンロード（録音）が終わった。クリックでライブラリを開く。
+        /// </summary>
+        public void SendDownloadCompleted(CyviMex.UI.Pages.Radio.DownloadRecordItem item, string mediaType)
+        {
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args.Add("action", "page");
+            args.Add("actvalue", "Library." + mediaType);
+
+            Send("ラジオの録音終了", item.Title, args);
+        }
+
+        /// <summary>
+        /// 動画・音楽のダウンロードが終わった。クリックでその種類のライブラリを開く。
+        /// </summary>
+        public void SendDownloadCompleted(VideoInfos item)
+        {
+            Dictionary<string, string> args = new Dictionary<string, string>();
+            args.Add("action", "page");
+            args.Add("actvalue", "Library." + item.MediaType);
+
+            Send(item.MediaTypeText + "のダウンロード終了", item.Title, args);
         }
 
         public void SendError(string msg)

@@ -20,12 +20,8 @@ namespace CyviMex.Radio
 
     public class RadikoStations
     {
-        /// <summary>
-        /// Items are deserialized as Station, not RadikoStation, so the RadikoStation shape below
-        /// is not what this list holds.
-        /// </summary>
         [XmlElement("station")]
-        public List<Station> stations { get; set; }
+        public List<RadikoStation> stations { get; set; }
     }
 
     public class RadikoStation

@@ -1,7 +1,61 @@
 using CyviMex.Common;
+using System;
+using System.ComponentModel;
+using System.Linq;
 
 namespace CyviMex.Radio
 {
+    /// <summary>
+    /// 放送局
+    /// </summary>
+    public class RadioStation : INotifyPropertyChanged
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Service { get; set; }
+        public string Ch { get; set; }
+        public string Image { get; set; }
+        public string Link { get; set; }
+        public string StreamUrl { get; set; }
+        public string AreaFree { get; set; }
+        public RadioStationArea Area { get; set; }
+        public bool isTimeFree { get; set; }
+        public bool isRadiruOndemand { get; set; }
+        public RadiruOndemandProgram RadiruOndemandProgram { get; set; }
+
+        private bool _fav;
+        public bool fav
+        {
+            get { return _fav; }
+            set { _fav = value; OnPropertyChanged("fav"); }
+        }
+
+        /// <summary>
+        /// 全放送局から、局名かIDにキーワードを含む局を探す（大文字小文字は区別しない）
+        /// </summary>
+        public static StationCollection Search(AllStationCollection all, string keyword)
+        {
+            StationCollection result = new StationCollection();
+            if (all == null || string.IsNullOrEmpty(keyword)) return result;
+            foreach (RadioStation station in all.ToList())
+            {
+                if ((station.Name ?? "").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0
+                    || (station.Id ?? "").IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    if (!result.Any(s => s.Id == station.Id)) result.Add(station);
+                }
+            }
+            return result;
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
+    }
+
     public class RadioStationArea
     {
         public string Id { get; set; }

@@ -29,8 +29,8 @@ namespace CyviMex.RecRadio
         static Radio.Ag agRecorder;
         static Radio.Jcba jcbaRecorder;
         static Radio.CommunityFM communityFMRecorder;
-        static Ottava OttavaRecorder;
-        static Suono SuonoRecorder;
+        static Radio.Ottava OttavaRecorder;
+        static Radio.Suono SuonoRecorder;
         static Radio.BackstageCafe BackstageCafeRecorder;
         static Radio.FmSetagaya FmSetagayaRecorder;
         static Radio.Wrep WrepRecorder;
@@ -987,7 +987,7 @@ namespace CyviMex.RecRadio
 
         static void RecSuono(string url, string title, string filename)
         {
-            Suono suone = new Suono();
+            Radio.Suono suone = new Radio.Suono();
             SuonoRecorder = suone;
             suone.MessageEvent += SpendTime;
             try
@@ -1010,7 +1010,7 @@ namespace CyviMex.RecRadio
 
         static void RecOttava(string url, string title, string filename)
         {
-            Ottava ottava = new Ottava();
+            Radio.Ottava ottava = new Radio.Ottava();
             OttavaRecorder = ottava;
             ottava.MessageEvent += SpendTime;
             try

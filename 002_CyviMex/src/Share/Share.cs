@@ -1,4 +1,3 @@
-using CyviMex.RecRadio;
 using System;
 using System.Globalization;
 using System.IO;

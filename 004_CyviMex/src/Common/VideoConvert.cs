@@ -1,4 +1,3 @@
-using CalvoVo.Radio;
 using CyviMex.Share;
 using CyviMex.UI.Pages.Radio;
 using System;
@@ -69,7 +68,7 @@ namespace CyviMex.Common
                     break;
             }
             if (!string.IsNullOrEmpty(metaOption)) option += metaOption;
-            var ffmpeg = new Controllers.FfmpegController();
+            var ffmpeg = new FfmpegController();
             ffmpeg.ExecuteCompleted += (send, arg) => OnConvertCompleted(arg);
             if (noSync) //終わるまで待機出来るようにする
             {

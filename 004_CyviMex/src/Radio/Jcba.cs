@@ -385,7 +385,7 @@ namespace CyviMex.Radio
             }
         }
 
-        private void playPythonOutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void playPythonOutputDataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data))
             {
@@ -579,7 +579,7 @@ namespace CyviMex.Radio
                 ErrorLogs.Write(ex, @"CyviMex.Radio.Jcba.PlayExecute", null);
             }
         }
-        private void recPythonOutputDataReceived(object sender, DataReceivedEventArgs e)
+        private void recPythonOutputDataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
         {
             if (!string.IsNullOrEmpty(e.Data))
             {

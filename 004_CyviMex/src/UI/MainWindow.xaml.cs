@@ -23,7 +23,6 @@ using Binding = System.Windows.Data.Binding;
 using Cursors = System.Windows.Input.Cursors;
 using MessageBox = System.Windows.MessageBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using CyviMex.Common.Update;
 using Microsoft.Web.WebView2.Wpf;
 using System.Runtime.Remoting.Contexts;
 using System.Diagnostics;

@@ -1,7 +1,6 @@
 using CyviMex.Common;
 using CyviMex.DB;
 using CyviMex.UI.Pages.Library;
-using CyviMex.UI.Pages.Setting;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,4 +1,3 @@
-using CyviMex.Bass;
 using CyviMex.Common;
 using CyviMex.DB;
 using CyviMex.DB.Sqlite;

@@ -1,7 +1,5 @@
-using CyviMex.Bass;
 using CyviMex.Common;
 using CyviMex.DB;
-using CyviMex.UI.Pages.Setting;
 using System;
 using System.ComponentModel;
 using System.Reflection.Emit;
@@ -16,7 +14,6 @@ using System.Security.RightsManagement;
 using System.Web;
 using System.Runtime.Remoting.Contexts;
 using WinForms = System.Windows.Forms;
-using CyviMex.Option.Radiko;
 
 namespace CyviMex.UI.Pages.Library
 {
@@ -117,7 +114,7 @@ namespace CyviMex.UI.Pages.Library
         public Video VideoPage;
         public Music MusicPage;
         public Radio RadioPage;
-        public Playing PlayingPage;
+        public Pages.Video.Playing PlayingPage;
         public CategoryEdit CategoryEditPage;
 
         /// <summary>
@@ -148,7 +145,7 @@ namespace CyviMex.UI.Pages.Library
         private void InitializePages()
         {
             RadioPage = new Radio();
-            PlayingPage = new Playing();
+            PlayingPage = new Pages.Video.Playing();
         }
 
         /// <summary>

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
 using CyviMex.Common;
-using CyviMex.Common.Enums;
 using Microsoft.Win32.TaskScheduler;
 using Task = Microsoft.Win32.TaskScheduler.Task;
 using DataObject = System.Windows.DataObject;

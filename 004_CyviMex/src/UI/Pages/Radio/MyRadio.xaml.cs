@@ -34,7 +34,7 @@ namespace CyviMex.UI.Pages.Radio
 
         public void SetStationList()
         {
-            StringCollection fvs = Settings.Default.FavRadioStation;
+            StringCollection fvs = Properties.Settings.Default.FavRadioStation;
             if (fvs != null)
             {
                 RadioStation aStation = new RadioStation();
@@ -289,8 +289,8 @@ namespace CyviMex.UI.Pages.Radio
                 fvs.Add(ss);
             }
 
-            Settings.Default.FavRadioStation = fvs;
-            Settings.Default.Save();
+            Properties.Settings.Default.FavRadioStation = fvs;
+            Properties.Settings.Default.Save();
             }
             catch (Exception){}
         }

@@ -1356,7 +1356,7 @@ namespace CyviMex.UI.Pages.Radio
                 RadioStation sdata = new RadioStation();
                 // These services have one fixed station. The selection is set after binding, so
                 // the single item is chosen.
-                sdata = Others.GetAGStation();
+                sdata = CyviMex.Radio.Others.GetAGStation();
                 stations.Add(sdata);
             }
             catch (Exception ex)
@@ -1382,7 +1382,7 @@ namespace CyviMex.UI.Pages.Radio
                 stations = new StationCollection();
 
                 RadioStation sdata = new RadioStation();
-                sdata = Others.GetOttavaStation();
+                sdata = CyviMex.Radio.Others.GetOttavaStation();
 
                 stations.Add(sdata);
             }
@@ -1409,7 +1409,7 @@ namespace CyviMex.UI.Pages.Radio
                 stations = new StationCollection();
 
                 RadioStation sdata = new RadioStation();
-                sdata = Others.GetBackstageCafeStation();
+                sdata = CyviMex.Radio.Others.GetBackstageCafeStation();
 
                 stations.Add(sdata);
             }
@@ -1436,7 +1436,7 @@ namespace CyviMex.UI.Pages.Radio
                 stations = new StationCollection();
 
                 RadioStation sdata = new RadioStation();
-                sdata = Others.GetFmSetagayaStation();
+                sdata = CyviMex.Radio.Others.GetFmSetagayaStation();
 
                 stations.Add(sdata);
             }
@@ -1463,7 +1463,7 @@ namespace CyviMex.UI.Pages.Radio
                 stations = new StationCollection();
 
                 RadioStation sdata = new RadioStation();
-                sdata = Others.GetWREPStation();
+                sdata = CyviMex.Radio.Others.GetWREPStation();
 
                 stations.Add(sdata);
             }

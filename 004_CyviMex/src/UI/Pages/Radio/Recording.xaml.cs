@@ -719,7 +719,7 @@ namespace CyviMex.UI.Pages.Radio
                     // and copied, just like a finished one. An empty or missing file is dropped.
                     if (fileInfo.Exists && fileInfo.Length > 0)
                     {
-                        Library library = new Library();
+                        DB.Sqlite.Library library = new DB.Sqlite.Library();
                         library.AddRadio(SetRadioLibraryDBItem(downloadRecordItem, filePath));
                         ResetRadioLibrary();
                         SendNotification(downloadRecordItem);
@@ -752,7 +752,7 @@ namespace CyviMex.UI.Pages.Radio
                 try
                 {
                     downloadingList.Remove(downloadRecordItem);
-                    Library library = new Library();
+                    DB.Sqlite.Library library = new DB.Sqlite.Library();
                     library.AddRadio(SetRadioLibraryDBItem(downloadRecordItem, filePath));
                     ResetRadioLibrary();
                     SendNotification(downloadRecordItem);
@@ -801,9 +801,9 @@ namespace CyviMex.UI.Pages.Radio
         /// Builds the library row. The title always gets the "[station]" prefix here, whatever the
         /// RemoveStationNameFromTitle setting says.
         /// </summary>
-        private Library.RadioLibraryDBItem SetRadioLibraryDBItem(DownloadRecordItem downloadRecordItem, string filePath)
+        private DB.Sqlite.Library.RadioLibraryDBItem SetRadioLibraryDBItem(DownloadRecordItem downloadRecordItem, string filePath)
         {
-            Library.RadioLibraryDBItem radioLibraryDBItem = new Library.RadioLibraryDBItem();
+            DB.Sqlite.Library.RadioLibraryDBItem radioLibraryDBItem = new DB.Sqlite.Library.RadioLibraryDBItem();
             try
             {
                 radioLibraryDBItem.service = downloadRecordItem.Service;

@@ -1497,7 +1497,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetAGStation();
+                station = CyviMex.Radio.Others.GetAGStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1524,7 +1524,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetOttavaStation();
+                station = CyviMex.Radio.Others.GetOttavaStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1549,7 +1549,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetBackstageCafeStation();
+                station = CyviMex.Radio.Others.GetBackstageCafeStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1573,7 +1573,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetFmSetagayaStation();
+                station = CyviMex.Radio.Others.GetFmSetagayaStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1599,7 +1599,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetWREPStation();
+                station = CyviMex.Radio.Others.GetWREPStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1624,7 +1624,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetShibuyacrossfmStation();
+                station = CyviMex.Radio.Others.GetShibuyacrossfmStation();
                 stations.Add(station);
             }
             catch (Exception e)
@@ -1649,7 +1649,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 stations = new StationCollection();
                 RadioStation station = new RadioStation();
-                station = Others.GetAmebaRadioStation();
+                station = CyviMex.Radio.Others.GetAmebaRadioStation();
                 stations.Add(station);
             }
             catch (Exception e)

@@ -17,7 +17,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
 using CyviMex.Radio;
 using CyviMex.Common;
-using CyviMex.Analyzer;
 using System.Web;
 
 namespace CyviMex.UI.Pages.Radio

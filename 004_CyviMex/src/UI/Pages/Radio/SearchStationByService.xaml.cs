@@ -665,7 +665,7 @@ namespace CyviMex.UI.Pages.Radio
         /// </summary>
         private void SetStationOthers()
         {
-            var stations1 = Others.GetStationCollection();
+            var stations1 = CyviMex.Radio.Others.GetStationCollection();
             this.stations = new StationCollection();
             foreach (RadioStation station in stations1)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using CyviMex.Common;
-using CyviMex.Common.Enums;
 using Microsoft.Win32.TaskScheduler;
 using Task = Microsoft.Win32.TaskScheduler.Task;
 using CyviMex.Radio;

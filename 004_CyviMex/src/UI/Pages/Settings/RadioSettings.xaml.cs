@@ -10,7 +10,7 @@ using System.Windows.Controls;
 
 namespace CyviMex.UI.Pages.Settings
 {
-    using Settings = CyviMex.Properties.Settings;
+    using AppSettings = CyviMex.Properties.Settings;
 
     /// <summary>
     /// RadioSettings.xaml の相互作用ロジック
@@ -33,51 +33,51 @@ namespace CyviMex.UI.Pages.Settings
         private void InitializeSetting()
         {
             //radikoアカウント関連
-            radikoEmailTextBox.Text = Settings.Default.radikoEmail;
+            radikoEmailTextBox.Text = AppSettings.Default.radikoEmail;
             // Decryption is skipped for an empty setting, which leaves the password box empty.
-            if (!string.IsNullOrEmpty(Settings.Default.radikoPass))
+            if (!string.IsNullOrEmpty(AppSettings.Default.radikoPass))
             {
                 // Assigning Password raises PasswordChanged, so the decrypted value is encrypted
                 // again and saved. The stored password survives because the text is the same.
-                radikoPassTextBox.Password = CyviMex.Common.EncryptDecryptString.DecryptString(Settings.Default.radikoPass, "CyviMex.radikopass");
+                radikoPassTextBox.Password = CyviMex.Common.EncryptDecryptString.DecryptString(AppSettings.Default.radikoPass, "CyviMex.radikopass");
             }
             //ラジオ予約
-            RadioReserveStartMargin.Value = Settings.Default.RadioReserveStartMargin;
-            RadioReserveEndMargin.Value = Settings.Default.RadioReserveEndMargin;
-            TimeFreeReserveRecStartMargin.Value = Settings.Default.TimeFreeReserveRecStartMargin;
+            RadioReserveStartMargin.Value = AppSettings.Default.RadioReserveStartMargin;
+            RadioReserveEndMargin.Value = AppSettings.Default.RadioReserveEndMargin;
+            TimeFreeReserveRecStartMargin.Value = AppSettings.Default.TimeFreeReserveRecStartMargin;
 
             //15. ラジオ録音完了後のコピー処理
-            if (string.IsNullOrEmpty(Settings.Default.RadioCopyFormat))
+            if (string.IsNullOrEmpty(AppSettings.Default.RadioCopyFormat))
             {
                 // The default is written back and saved so that the combo box below finds a
                 // matching tag. ".mp3" is the only tag in the XAML.
-                Settings.Default.RadioCopyFormat = ".mp3";
-                Settings.Default.Save();
+                AppSettings.Default.RadioCopyFormat = ".mp3";
+                AppSettings.Default.Save();
             }
 
 
             foreach (ComboBoxItem item in RadioCopyFormatComboBox.Items)
             {
-                if (item.Tag.ToString() == Settings.Default.RadioCopyFormat)
+                if (item.Tag.ToString() == AppSettings.Default.RadioCopyFormat)
                 {
                     item.IsSelected = true;
                 }
             }
 
-            if (string.IsNullOrEmpty(Settings.Default.RadioCopyDirectory))
+            if (string.IsNullOrEmpty(AppSettings.Default.RadioCopyDirectory))
             {
                 // With no copy folder set, the user's Music folder is used and saved.
-                Settings.Default.RadioCopyDirectory = KnownFolders.GetPath(KnownFolder.Music);
-                Settings.Default.Save();
+                AppSettings.Default.RadioCopyDirectory = KnownFolders.GetPath(KnownFolder.Music);
+                AppSettings.Default.Save();
             }
-            this.RadioCopyPathTextBox.Text = Settings.Default.RadioCopyDirectory;
-            this.RadioCopyCheckBox.IsChecked = Settings.Default.doRadioCopyAfterRecord;
+            this.RadioCopyPathTextBox.Text = AppSettings.Default.RadioCopyDirectory;
+            this.RadioCopyCheckBox.IsChecked = AppSettings.Default.doRadioCopyAfterRecord;
             // Setting IsChecked from code raises no Click, so the panel's visibility has to be
             // synced here explicitly.
             SwitchRadioCopyDetailPanel();
 
             //16. radiko録音完了後のiTunes取込処理
-            this.RadioAddItunesCheckBox.IsChecked = Settings.Default.doRadioAddItunesAfterRecord;
+            this.RadioAddItunesCheckBox.IsChecked = AppSettings.Default.doRadioAddItunesAfterRecord;
 
             //8. フォーマット変換時のAR/AB設定
             try
@@ -129,14 +129,14 @@ namespace CyviMex.UI.Pages.Settings
             }
 
             //10. タイトルから放送局名を削除
-            this.RemoveStationNameFromTitleCheckBox.IsChecked = Settings.Default.RemoveStationNameFromTitle;
-            this.RemoveTimeFreeFromTitleCheckBox.IsChecked = Settings.Default.RemoveTimeFreeFromTitle;
+            this.RemoveStationNameFromTitleCheckBox.IsChecked = AppSettings.Default.RemoveStationNameFromTitle;
+            this.RemoveTimeFreeFromTitleCheckBox.IsChecked = AppSettings.Default.RemoveTimeFreeFromTitle;
 
             //11.ID3タグ書込み
             this.RadioAddID3CheckBox.IsChecked = convertSettings.Instance.RadioAddID3;
 
             //13.ラジオライブラリのリスト連続再生
-            RadioLibraryRepeatPlayCheckBox.IsChecked = Settings.Default.RadioLibraryRepeatPlay;
+            RadioLibraryRepeatPlayCheckBox.IsChecked = AppSettings.Default.RadioLibraryRepeatPlay;
 
             try
             {
@@ -182,16 +182,16 @@ namespace CyviMex.UI.Pages.Settings
         #region Radikoアカウント関連
         private void radikoEmailTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            Settings.Default.radikoEmail = this.radikoEmailTextBox.Text;
-            Settings.Default.Save();
+            AppSettings.Default.radikoEmail = this.radikoEmailTextBox.Text;
+            AppSettings.Default.Save();
         }
 
         private void radikoPassTextBox_PasswordChanged(object sender, RoutedEventArgs e)
         {
             if (!string.IsNullOrEmpty(this.radikoPassTextBox.Password))
             {
-                Settings.Default.radikoPass = CyviMex.Common.EncryptDecryptString.EncryptString(this.radikoPassTextBox.Password, "CyviMex.radikopass");
-                Settings.Default.Save();
+                AppSettings.Default.radikoPass = CyviMex.Common.EncryptDecryptString.EncryptString(this.radikoPassTextBox.Password, "CyviMex.radikopass");
+                AppSettings.Default.Save();
             }
             else
             {
@@ -200,8 +200,8 @@ namespace CyviMex.UI.Pages.Settings
                 // by code, never wipes the stored password.
                 if (this.IsInitialised && this.radikoPassTextBox.IsFocused)
                 {
-                    Settings.Default.radikoPass = "";
-                    Settings.Default.Save();
+                    AppSettings.Default.radikoPass = "";
+                    AppSettings.Default.Save();
                 }
             }
         }
@@ -210,12 +210,12 @@ namespace CyviMex.UI.Pages.Settings
         {
             // The check runs only when both the e-mail and the password are stored. Otherwise the
             // click does nothing and shows no message.
-            if (!string.IsNullOrEmpty(Settings.Default.radikoEmail) && !string.IsNullOrEmpty(Settings.Default.radikoPass))
+            if (!string.IsNullOrEmpty(AppSettings.Default.radikoEmail) && !string.IsNullOrEmpty(AppSettings.Default.radikoPass))
             {
                 RadikoInfo radikoInfo = new RadikoInfo();
                 // The same key string as EncryptString in the password handler is used here. If
                 // either one changes, stored passwords can no longer be read back.
-                if (radikoInfo.Login(Settings.Default.radikoEmail, CyviMex.Common.EncryptDecryptString.DecryptString(Settings.Default.radikoPass, "CyviMex.radikopass")))
+                if (radikoInfo.Login(AppSettings.Default.radikoEmail, CyviMex.Common.EncryptDecryptString.DecryptString(AppSettings.Default.radikoPass, "CyviMex.radikopass")))
                 {
                     System.Windows.MessageBox.Show("正しい会員設定です。" + System.Environment.NewLine + "全国のラジオ局の視聴/録音が可能です。", "ラジコプレミアムアカウント会員設定確認", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
@@ -260,8 +260,8 @@ namespace CyviMex.UI.Pages.Settings
             // settings.
             if (RadioReserveStartMargin.Value != null)
             {
-                Settings.Default.RadioReserveStartMargin = (int)RadioReserveStartMargin.Value;
-                Settings.Default.Save();
+                AppSettings.Default.RadioReserveStartMargin = (int)RadioReserveStartMargin.Value;
+                AppSettings.Default.Save();
             }
         }
 
@@ -270,8 +270,8 @@ namespace CyviMex.UI.Pages.Settings
             // Same rule as the start margin: a cleared box keeps the old value.
             if (RadioReserveEndMargin.Value != null)
             {
-                Settings.Default.RadioReserveEndMargin = (int)RadioReserveEndMargin.Value;
-                Settings.Default.Save();
+                AppSettings.Default.RadioReserveEndMargin = (int)RadioReserveEndMargin.Value;
+                AppSettings.Default.Save();
             }
         }
 
@@ -280,8 +280,8 @@ namespace CyviMex.UI.Pages.Settings
             // Same rule again: a cleared box keeps the old time-free start margin.
             if (TimeFreeReserveRecStartMargin.Value != null)
             {
-                Settings.Default.TimeFreeReserveRecStartMargin = (int)TimeFreeReserveRecStartMargin.Value;
-                Settings.Default.Save();
+                AppSettings.Default.TimeFreeReserveRecStartMargin = (int)TimeFreeReserveRecStartMargin.Value;
+                AppSettings.Default.Save();
             }
         }
 
@@ -409,9 +409,9 @@ namespace CyviMex.UI.Pages.Settings
             {
                 // The text box is filled from the saved setting, so it shows exactly what was
                 // stored.
-                Settings.Default.RadioCopyDirectory = commonOpenFileDialog.FileName;
-                Settings.Default.Save();
-                this.RadioCopyPathTextBox.Text = Settings.Default.RadioCopyDirectory;
+                AppSettings.Default.RadioCopyDirectory = commonOpenFileDialog.FileName;
+                AppSettings.Default.Save();
+                this.RadioCopyPathTextBox.Text = AppSettings.Default.RadioCopyDirectory;
             }
         }
 
@@ -421,8 +421,8 @@ namespace CyviMex.UI.Pages.Settings
             if (!string.IsNullOrEmpty(comboBoxItem.Tag.ToString()))
             {
                 // The format tag, for example ".mp3", is stored with its leading dot.
-                Settings.Default.RadioCopyFormat = comboBoxItem.Tag.ToString();
-                Settings.Default.Save();
+                AppSettings.Default.RadioCopyFormat = comboBoxItem.Tag.ToString();
+                AppSettings.Default.Save();
             }
         }
 
@@ -430,20 +430,20 @@ namespace CyviMex.UI.Pages.Settings
         {
             // Click reports the new state. The box has two states here, so IsChecked holds true or
             // false.
-            Settings.Default.doRadioCopyAfterRecord = this.RadioCopyCheckBox.IsChecked.Value;
-            Settings.Default.Save();
+            AppSettings.Default.doRadioCopyAfterRecord = this.RadioCopyCheckBox.IsChecked.Value;
+            AppSettings.Default.Save();
             this.SwitchRadioCopyDetailPanel();
         }
 
         private void RadioAddItunesCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            Settings.Default.doRadioAddItunesAfterRecord = this.RadioAddItunesCheckBox.IsChecked.Value;
-            Settings.Default.Save();
+            AppSettings.Default.doRadioAddItunesAfterRecord = this.RadioAddItunesCheckBox.IsChecked.Value;
+            AppSettings.Default.Save();
         }
 
         private void RadioAddID3CheckBox_Click(object sender, RoutedEventArgs e)
         {
-            // ID3 tagging lives in the XML convert settings, not in Settings.Default, so its save
+            // ID3 tagging lives in the XML convert settings, not in AppSettings.Default, so its save
             // can fail and is reported.
             this.convertSettings.Instance.RadioAddID3 = this.RadioAddID3CheckBox.IsChecked.Value;
             try
@@ -464,14 +464,14 @@ namespace CyviMex.UI.Pages.Settings
 
         private void RemoveStationNameFromTitleCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            Settings.Default.RemoveStationNameFromTitle = this.RemoveStationNameFromTitleCheckBox.IsChecked.Value;
-            Settings.Default.Save();
+            AppSettings.Default.RemoveStationNameFromTitle = this.RemoveStationNameFromTitleCheckBox.IsChecked.Value;
+            AppSettings.Default.Save();
         }
 
         private void RemoveTimeFreeFromTitleCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            Settings.Default.RemoveTimeFreeFromTitle = this.RemoveTimeFreeFromTitleCheckBox.IsChecked.Value;
-            Settings.Default.Save();
+            AppSettings.Default.RemoveTimeFreeFromTitle = this.RemoveTimeFreeFromTitleCheckBox.IsChecked.Value;
+            AppSettings.Default.Save();
         }
 
         #endregion
@@ -480,8 +480,8 @@ namespace CyviMex.UI.Pages.Settings
 
         private void RadioLibraryRepeatPlayCheckBox_Click(object sender, RoutedEventArgs e)
         {
-            Settings.Default.RadioLibraryRepeatPlay = this.RadioLibraryRepeatPlayCheckBox.IsChecked.Value;
-            Settings.Default.Save();
+            AppSettings.Default.RadioLibraryRepeatPlay = this.RadioLibraryRepeatPlayCheckBox.IsChecked.Value;
+            AppSettings.Default.Save();
         }
 
         #endregion

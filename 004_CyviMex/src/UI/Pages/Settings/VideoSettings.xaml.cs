@@ -8,7 +8,6 @@ using Microsoft.WindowsAPICodePack.Dialogs;
 
 using CyviMex.Common;
 using CyviMex.Share;
-using CyviMex.UI.Controls;
 
 namespace CyviMex.UI.Pages.Settings
 {

@@ -249,30 +249,30 @@ namespace CyviMex.UI.Pages.Video
 
         private void FAQ_DDL_Youtube_Click(object sender, RoutedEventArgs e)
         {
-            WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_youtube.html");
+            Common.WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_youtube.html");
         }
 
         private void FAQ_DDL_Nico_Click(object sender, RoutedEventArgs e)
         {
-            WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_nico.html");
+            Common.WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_nico.html");
 
         }
 
         private void FAQ_DDL_Facebook_Click(object sender, RoutedEventArgs e)
         {
-            WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_facebook.html");
+            Common.WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_facebook.html");
 
         }
 
         private void FAQ_DDL_Twitter_Click(object sender, RoutedEventArgs e)
         {
-            WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_twitter.html");
+            Common.WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_twitter.html");
 
         }
 
         private void FAQ_DDL_Insta_Click(object sender, RoutedEventArgs e)
         {
-            WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_insta.html");
+            Common.WebBrowser.Open("https://cyvimex.com/faqs/v/v_directdownload_insta.html");
 
         }
 

@@ -394,12 +394,12 @@ namespace CyviMex.UI.Pages.Video
         {
 
             string mediatypetext = "動画";
-            string copyTo = Settings.Default.VideoCopyDirectory;
-            string copyFormat = Settings.Default.VideoCopyFormat;
+            string copyTo = Properties.Settings.Default.VideoCopyDirectory;
+            string copyFormat = Properties.Settings.Default.VideoCopyFormat;
             if (videoinfos.MediaType == "MUSIC") {
                 mediatypetext = "音楽";
-                copyTo = Settings.Default.MusicCopyDirectory;
-                copyFormat = Settings.Default.MusicCopyFormat;
+                copyTo = Properties.Settings.Default.MusicCopyDirectory;
+                copyFormat = Properties.Settings.Default.MusicCopyFormat;
             }
 
             // Without a configured target folder, a copy is never attempted; the user only gets an
@@ -650,7 +650,7 @@ namespace CyviMex.UI.Pages.Video
             videoinfos.StatusText = "ファイル移動中";
 
             //保存先のディレクトリ
-            var saveDirectory = Settings.Default.SaveDirectory + @"\" + videoinfos.MediaType + @"\" + SpecialChars.Delete(videoinfos.Extractor) + "_" + SpecialChars.Delete(videoinfos.Id);
+            var saveDirectory = Properties.Settings.Default.SaveDirectory + @"\" + videoinfos.MediaType + @"\" + SpecialChars.Delete(videoinfos.Extractor) + "_" + SpecialChars.Delete(videoinfos.Id);
 
             //サムネイルの保存先
             string thumbnailPath = saveDirectory + @"\" + Path.GetFileName(videoinfos.Thumbnail);
@@ -743,11 +743,11 @@ namespace CyviMex.UI.Pages.Video
                                 }
                             }
                         }
-                        if(Settings.Default.doVideoCopyAfterRecord)
+                        if(Properties.Settings.Default.doVideoCopyAfterRecord)
                         {
                             CopyVideo(newFilePath, videoinfos);
                         }
-                        if(Settings.Default.doVideoAddItunesAfterRecord)
+                        if(Properties.Settings.Default.doVideoAddItunesAfterRecord)
                         {
                             try {
                                 iTunes.AddFile(newFilePath);
@@ -759,11 +759,11 @@ namespace CyviMex.UI.Pages.Video
                         }
                     } else if (videoinfos.MediaType == "MUSIC")
                     {
-                        if (Settings.Default.doMusicCopyAfterRecord)
+                        if (Properties.Settings.Default.doMusicCopyAfterRecord)
                         {
                             CopyVideo(newFilePath, videoinfos);
                         }
-                        if (Settings.Default.doMusicAddItunesAfterRecord)
+                        if (Properties.Settings.Default.doMusicAddItunesAfterRecord)
                         {
                             try {
                                 iTunes.AddFile(newFilePath);

@@ -7,18 +7,18 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Reflection;
 
-namespace CyviMex.RecRadio
+namespace CyviMex.Radio
 {
 	/// <summary>
-	/// Records one fixed stream through ffmpeg, restarting it after each exit until a stop is
-	/// requested, then joins the pieces.
+	/// Records a fixed HLS stream through ffmpeg, restarting after each exit until stopped, then
+	/// joins the pieces into one file.
 	/// </summary>
-	class Ottava
+	class Suono
 	{
 		#region プロパティ
 
 		public bool isStoped = false;
-		private string streamUrl = @"http://ottava.out.airtime.pro:8000/ottava_b";
+		private string streamUrl = @"http://web-cache.stream.ne.jp/web/live/hls-live/suono-hls-live/suono-live.m3u8";
 		private string outFileName;
 		private System.Diagnostics.Process ffmpegProcess;
 		//停止フラグ
@@ -80,13 +80,13 @@ namespace CyviMex.RecRadio
 						//1回はファイル名を変えておく
 						if (File.Exists(outfilenameList.Last())) cnt = outfilenameList.Count() + 1;
 
-						// Later pieces get a numeric suffix, e.g. "show.m4a" becomes "show_2.m4a"
-						// when one piece already exists; the count skips ahead so the name differs
-						// from the last saved piece.
+						// Later pieces get a numeric suffix, e.g. "show.m4a" becomes "show_2.m4a";
+						// the count skips ahead when the last piece exists so no earlier piece is
+						// overwritten.
 						outfilename = Path.GetDirectoryName(filename) + "\\" + Path.GetFileNameWithoutExtension(filename) + "_" + cnt.ToString() + Path.GetExtension(filename);
 					}
 
-					RecFfmpeg(id, title, outfilename ,pfm);
+					RecFfmpeg(id, title, outfilename,pfm);
 					
 				#endregion
 
@@ -96,12 +96,12 @@ namespace CyviMex.RecRadio
 					Console.WriteLine("通信障害によりデータ取得に失敗。再録音を試みます。");
 				}
 
-				// Only pieces that ffmpeg actually created are kept, so a failed connection adds
-				// nothing to the join list.
+				// Only pieces that ffmpeg created are kept, so a failed connection adds nothing to
+				// the join list.
 				if (File.Exists(outfilename)) outfilenameList.Add(outfilename);
 
-				// Waits one second before reconnecting so a dead stream does not restart ffmpeg in
-				// a tight loop.
+				// One second pause before reconnecting keeps a dead stream from restarting ffmpeg
+				// in a tight loop.
 				if (!_recStop) System.Threading.Thread.Sleep(1000);
 			} while (_recStop == false);
 
@@ -110,15 +110,14 @@ namespace CyviMex.RecRadio
 			{
 				try
 				{
-					// Joined name puts the piece count in the name, e.g. "show(@3).m4a" for three
-					// pieces.
+					// Joined name carries the piece count, e.g. "show(@3).m4a" for three pieces.
 					string joinname = Path.GetDirectoryName(outfilenameList[0]) + "\\" + Path.GetFileNameWithoutExtension(outfilenameList[0]) + "(@" + outfilenameList.Count.ToString() + ")" + Path.GetExtension(outfilenameList[0]);
 
 					var ffMpeg = new FfmpegController();
 
 					ffMpeg.ConcatAudio(joinname, outfilenameList);
-					// Pieces are deleted only when the joined file exists, so a failed join leaves
-					// every piece on disk and the result name unchanged.
+					// Pieces are deleted only once the joined file exists, so a failed join leaves
+					// all pieces and the first file name as the result.
 					if (File.Exists(joinname))
 					{
 						outFileName = joinname;
@@ -127,6 +126,7 @@ namespace CyviMex.RecRadio
 							Delete.File(n);
 						}
 					}
+
 				}
 				catch
 				{
@@ -181,9 +181,13 @@ namespace CyviMex.RecRadio
 			//ffmpegオプション指定
 			string options ="";
 			options += "-i " + url;
+			options += " -strict -2";
 			options += " -vn";
 
 			options += " -acodec copy";
+			// The AAC stream is copied as is, and this filter lets its ADTS frames be stored in an
+			// MP4 container.
+			options += " -absf aac_adtstoasc";
 
 			options += " -movflags faststart";
 
@@ -203,8 +207,6 @@ namespace CyviMex.RecRadio
 
 			string artist = "";
 			if (!string.IsNullOrEmpty(pfm)) artist = pfm;
-
-			//人名も付加
 
 			options += ID3.GetRadioFfmpegOptions(showTitle, showName, artist, DateTime.Now);
 
@@ -256,16 +258,23 @@ namespace CyviMex.RecRadio
 
 					if (time != "")
 					{
-						TimeSpan Total = TimeSpan.Parse(time);
-						// The reported time is the current piece only, so it starts again from
-						// zero after each reconnect.
+						// Adds ten seconds to the time ffmpeg reports, e.g. "00:01:00" is reported
+						// as 1 minute 10 seconds.
+						TimeSpan Total = TimeSpan.Parse(time) + new TimeSpan(0, 0, 10);
+						MessageEvent(Total);
+					}
+					else
+					{
+						// Every log line without a time also reports thirty seconds, so the shown
+						// value can jump back during startup messages.
+						TimeSpan Total = TimeSpan.Parse("00:00:30");
 						MessageEvent(Total);
 					}
 				}
 			});
 			ffmpegProcess.Start();
 			ffmpegProcess.BeginErrorReadLine();
-			// Blocks until ffmpeg exits; the retry loop in Rec decides whether to start it again.
+			// Blocks until ffmpeg exits; the retry loop in Rec decides whether to start again.
 			ffmpegProcess.WaitForExit();
 
 			RecStopFfmpeg();
@@ -296,13 +305,13 @@ namespace CyviMex.RecRadio
 			{
 				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
 				{
-					// The stop flag is set only while ffmpeg is running, which is what ends the
-					// retry loop in Rec.
+					// The stop flag is set only while ffmpeg runs, which is what ends the retry
+					// loop in Rec.
 					_recStop = true;
 
 					var writer = ffmpegProcess.StandardInput;
-					// "q" on standard input makes ffmpeg stop and finish the file, which needs
-					// standard input redirected before Start.
+					// "q" makes ffmpeg stop and close the file properly; this needs standard input
+					// redirected before Start.
 					writer.WriteLine("q");
 					writer.Close();
 				}
@@ -317,10 +326,6 @@ namespace CyviMex.RecRadio
 
 		#region ログ出力
 
-		/// <summary>
-		/// Opens and closes the log file for every line, so each line is on disk as soon as it is
-		/// written.
-		/// </summary>
 		private void Loging(string log, string filename)
 		{
 			StreamWriter sr = new StreamWriter(filename, true, System.Text.Encoding.GetEncoding("UTF-8"));
@@ -330,6 +335,5 @@ namespace CyviMex.RecRadio
 		}
 
 		#endregion
-
 	}
 }
