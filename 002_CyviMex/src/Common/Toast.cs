@@ -18,15 +18,15 @@ namespace CyviMex.Common
         /// </summary>
         private const string APP_ID = "VelnoMex.CyviMex";
 
-        private CyviMex.UI.MainWindow mainWindow;
-
         public Toast()
         {
         }
 
-        public Toast(CyviMex.UI.MainWindow mainWindow)
+        /// <summary>
+        /// The GUI's form; the window is not needed to show a toast.
+        /// </summary>
+        public Toast(CyviMex.UI.MainWindow mainWindow) : this()
         {
-            this.mainWindow = mainWindow;
         }
 
         /// <summary>

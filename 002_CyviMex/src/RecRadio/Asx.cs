@@ -64,7 +64,7 @@ namespace CyviMex.RecRadio
 				return;
 			}
 
-			string _rtmpUrl = _mmsUrl.Replace("mms", "mmsh");
+			string _rtmpUrl = _mmsUrl.Replace("mms://", "mmsh://");
 
 			//ログファイル
 			string logfile = Constants.PathAppDataFolder + "\\logs\\recrtmpdump_" + Path.GetFileNameWithoutExtension(filename) + ".log";

@@ -9,7 +9,6 @@ using CyviMex.RecRadio.Common;
 using System.Globalization;
 using CyviMex.DB.Sqlite;
 using CyviMex.Common;
-using CyviMex.UI.Common;
 using System.Timers;
 
 namespace CyviMex.RecRadio
@@ -38,6 +37,9 @@ namespace CyviMex.RecRadio
         static Radio.Abema AbemaRadioRecorder;
         static Radio.NonstopCasiopea NonstopCasiopeaRecorder;
         static SoundCapture scRecorder;
+        static Shoutcast shoutcastRecorder;
+        static Asx asxRecorder;
+        static readonly object closingLock = new object();
 
         static bool isLibraryAdded = false;
 
@@ -349,6 +351,14 @@ namespace CyviMex.RecRadio
         /// </summary>
         static void closing ()
         {
+            lock (closingLock)
+            {
+                closingRecorders();
+            }
+        }
+
+        static void closingRecorders()
+        {
             isStoped = false;
             int minCnt = 0;
             int killCnt = 0;
@@ -567,6 +577,26 @@ namespace CyviMex.RecRadio
                     // The capture recorder also gives no isStoped flag, so it gets the same fixed
                     // one-second pause as the time-free case.
                     System.Threading.Thread.Sleep(1000);
+                    AddiTunes();
+                    Copy();
+                }
+                // Shoutcast and ASX record once and block in Rec; stopping kills ffmpeg, after which
+                // the file is complete.
+                if (shoutcastRecorder != null)
+                {
+                    Shoutcast recorder = shoutcastRecorder;
+                    shoutcastRecorder = null;
+                    recorder.RecStop();
+                    AddLibrary();
+                    AddiTunes();
+                    Copy();
+                }
+                if (asxRecorder != null)
+                {
+                    Asx recorder = asxRecorder;
+                    asxRecorder = null;
+                    recorder.RecStop();
+                    AddLibrary();
                     AddiTunes();
                     Copy();
                 }
@@ -1186,6 +1216,7 @@ namespace CyviMex.RecRadio
         static void RecShoutcast(string url, string title, string filename)
         {
             Shoutcast shoutcast = new Shoutcast();
+            shoutcastRecorder = shoutcast;
             shoutcast.MessageEvent += SpendTime;
             try
             {
@@ -1195,11 +1226,14 @@ namespace CyviMex.RecRadio
             {
                 Console.WriteLine(ex.Message);
             }
+            // Rec returns when the stream ends, fails or is stopped; the recording is then finished.
+            closing();
         }
 
         static void RecAsx(string url, string title, string filename)
         {
             Asx asx = new Asx();
+            asxRecorder = asx;
             asx.MessageEvent += SpendTime;
             try
             {
@@ -1209,6 +1243,7 @@ namespace CyviMex.RecRadio
             {
                 Console.WriteLine(ex.Message);
             }
+            closing();
         }
 
         static void RecSoundCapture(string title, string filename)

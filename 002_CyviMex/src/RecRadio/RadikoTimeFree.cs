@@ -114,11 +114,11 @@ namespace CyviMex.RecRadio
 
                     string argOptions = "";
 
-                    argOptions += @" -headers ""Origin: http://radiko.jp""";
-                    argOptions += @" -headers ""Accept-Language: ja,en-US;q=0.8,en;q=0.6""";
-                    argOptions += @" -headers ""Referer: http://radiko.jp/""";
-                    argOptions += @" -headers ""Connection: keep-alive""";
-                    argOptions += @" -headers ""X-Radiko-AuthToken: " + getTimefreePlaylistValues["authToken"] + "\"";
+                    argOptions += @" -headers ""Origin: http://radiko.jp" + "\r\n";
+                    argOptions += @"Accept-Language: ja,en-US;q=0.8,en;q=0.6" + "\r\n";
+                    argOptions += @"Referer: http://radiko.jp/" + "\r\n";
+                    argOptions += @"Connection: keep-alive" + "\r\n";
+                    argOptions += @"X-Radiko-AuthToken: " + getTimefreePlaylistValues["authToken"] + "\r\n\"";
                     argOptions += @" -i " + radikoUrl + ""; //入力
                     argOptions += @" -vn";    //無映像
 

@@ -124,8 +124,8 @@ namespace CyviMex.Radio
             // The stored address is the default. It is replaced below only for the JCBA service.
             streamUrl = stasionInfo.StreamUrl;
 
-            // This comparison is exact and case-sensitive against the Service value.
-            if(stasionInfo.Service == "JCBA") { 
+            // The service compare ignores case, so "jcba" set by GetStationInfo matches here.
+            if(String.Equals(stasionInfo.Service, "JCBA", StringComparison.OrdinalIgnoreCase)) { 
                 var jcba = new Jcba();
                 streamUrl =jcba.GetStreamUrl(id);
             }

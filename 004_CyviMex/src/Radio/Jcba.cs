@@ -450,6 +450,7 @@ namespace CyviMex.Radio
             // The temporary name comes from the output file name, so two recordings with the same
             // file name share one temporary file.
             tempPath = Path.GetTempPath() + "CyviMex\\" + Path.GetFileName(filename) + ".opus";
+            Directory.CreateDirectory(Path.GetDirectoryName(tempPath));
             try
             {
                 WebRequest req = HttpWebRequest.Create(url);
