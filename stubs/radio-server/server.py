@@ -86,12 +86,13 @@ def local_tz():
     return datetime.datetime.now().astimezone().tzinfo
 
 
-def day_programs(day, name):
-    """One-hour programmes from 05:00 to 29:00 of the broadcast day, named after the station."""
-    start = datetime.datetime(day.year, day.month, day.day, 5, tzinfo=local_tz())
+def day_programs(day, name, first_hour=5):
+    """One-hour programmes for 24 hours from first_hour of the day (radiko's broadcast day runs
+    from 05:00 to 29:00), named after the station."""
+    start = datetime.datetime(day.year, day.month, day.day, first_hour, tzinfo=local_tz())
     for h in range(24):
         ft = start + datetime.timedelta(hours=h)
-        hour = (5 + h)
+        hour = (first_hour + h)
         yield ft, ft + datetime.timedelta(hours=1), "%s %02d時の番組" % (name, hour), "パーソナリティ%02d" % hour
 
 
@@ -108,6 +109,8 @@ class Media:
         self.segments = sorted(f for f in os.listdir(self.dir) if f.startswith("seg") and f.endswith(".ts"))
         with open(os.path.join(self.dir, "loop.mp3"), "rb") as f:
             self.mp3 = f.read()
+        with open(os.path.join(self.dir, "loop.aac"), "rb") as f:
+            self.aac = f.read()
         with open(os.path.join(self.dir, "stream.opus"), "rb") as f:
             self.opus = f.read()
         self.started = time.time()
@@ -122,6 +125,8 @@ class Media:
                     "-hls_segment_filename", os.path.join(self.dir, "seg%04d.ts"), os.path.join(self.dir, "all.m3u8"))
         self.ffmpeg("-f", "lavfi", "-i", tone % MP3_SECONDS, "-ac", "2", "-c:a", "libmp3lame", "-b:a", "64k",
                     os.path.join(self.dir, "loop.mp3"))
+        self.ffmpeg("-f", "lavfi", "-i", tone % MP3_SECONDS, "-ac", "2", "-c:a", "aac", "-b:a", "48k", "-f", "adts",
+                    os.path.join(self.dir, "loop.aac"))
         self.ffmpeg("-f", "lavfi", "-i", tone % OPUS_SECONDS, "-ac", "2", "-c:a", "libopus", "-b:a", "32k",
                     "-f", "ogg", os.path.join(self.dir, "stream.opus"))
         open(os.path.join(self.dir, "done"), "w").close()
@@ -213,15 +218,16 @@ class Handler(http.server.BaseHTTPRequestHandler):
     def not_found(self):
         self.send("not found", status=404)
 
-    def stream_mp3(self):
-        """An endless MP3 stream at its own bit rate (64 kbit/s), two seconds ahead."""
+    def stream_mp3(self, aac=False):
+        """An endless MP3 (or ADTS AAC) stream at its own bit rate, two seconds ahead."""
         self.send_response(200)
-        self.send_header("Content-Type", "audio/mpeg")
+        self.send_header("Content-Type", "audio/aac" if aac else "audio/mpeg")
         self.send_header("icy-name", "radio-server")
         self.send_header("Connection", "close")
         self.end_headers()
         self.close_connection = True
-        data, rate = STATE.media.mp3, 8000
+        data = STATE.media.aac if aac else STATE.media.mp3
+        rate = len(data) / MP3_SECONDS
         sent, pos, start = 0, 0, time.time()
         try:
             while True:
@@ -298,8 +304,9 @@ class Handler(http.server.BaseHTTPRequestHandler):
         }.get(host)
         if hls and path.startswith(hls):
             return self.hls(path, hls)
-        if (host, port, path) in (("ottava.out.airtime.pro", 8000, "/ottava_b"), ("c13.radioboss.fm", 8200, "/stream"),
-                                  ("hyades.shoutca.st", 8551, "/")):
+        if (host, port, path) == ("ottava.out.airtime.pro", 8000, "/ottava_b"):
+            return self.stream_mp3(aac=True)
+        if (host, port, path) in (("c13.radioboss.fm", 8200, "/stream"), ("hyades.shoutca.st", 8551, "/")):
             return self.stream_mp3()
         if path.endswith(".asx"):
             base = "http://%s" % self.headers.get("Host")
@@ -500,22 +507,22 @@ class Handler(http.server.BaseHTTPRequestHandler):
                      "title": title, "subtitle": title + "の内容", "content": "<p>%s</p>" % title, "act": pfm,
                      "url": {"pc": "https://www.nhk.or.jp/radio/%s/" % service},
                      "images": {"thumbnail_m": {"url": "https://www.nhk.or.jp/radio/images/%s.png" % service}}}
-                    for ft, to, title, pfm in day_programs(d, name)]
+                    for ft, to, title, pfm in day_programs(d, name, 0)]
         return self.send_json({"list": {service: programs}})
 
     # -- ListenRadio, A&G ----------------------------------------------------------------------
 
     def listenradio(self, path):
         if path == "/service/channel.aspx":
-            return self.send_json({"Channel": [
+            return self.send_json({"Root": {"Channel": [
                 {"ChannelId": cid, "ChannelName": name, "ChannelDetail": name, "ChannelImage": "", "ChannelType": "1",
                  "ChannelRtmp": "", "ChannelHls": "http://listenradio.jp/live/%s/playlist.m3u8" % cid, "ChannelHds": "",
-                 "AdFlg": "0", "PublisherId": "1", "ChannelLogo": ""} for cid, name in LISTENRADIO_CHANNELS]})
+                 "AdFlg": "0", "PublisherId": "1", "ChannelLogo": ""} for cid, name in LISTENRADIO_CHANNELS]}})
         if path == "/service/schedule.aspx":
             cid = self.query().get("channelid")
             channel = next((c for c in LISTENRADIO_CHANNELS if c[0] == cid), None)
             if channel is None:
-                return self.send_json({})
+                return self.send_json({"Root": {}})
             today = datetime.datetime.now()
             progs = []
             for d in (-1, 0):
@@ -523,7 +530,7 @@ class Handler(http.server.BaseHTTPRequestHandler):
                     progs.append({"ProgramScheduleId": ft.strftime("%Y%m%d%H"), "StationId": cid, "StationName": channel[1],
                                   "ProgramId": ft.strftime("%H"), "ProgramName": title, "ProgramSummary": pfm,
                                   "StartDate": ft.strftime("%Y%m%d%H%M"), "EndDate": to.strftime("%Y%m%d%H%M")})
-            return self.send_json({"ProgramSchedule": progs})
+            return self.send_json({"Root": {"ProgramSchedule": progs}})
         m = re.fullmatch(r"/live/(\d+)/.*", path)
         if m and any(c[0] == m.group(1) for c in LISTENRADIO_CHANNELS):
             return self.hls(path, "/live/%s/" % m.group(1))
@@ -543,8 +550,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
             '<div class="dailyProgram-itemBody"><div class="dailyProgram-itemDetail">'
             '<p class="dailyProgram-itemTitle"><a href="#">%s</a></p><p class="dailyProgram-itemPersonality">%s</p>'
             '<div class="dailyProgram-itemDescription">%sの放送です。</div></div></div></article>'
-            % ("%02d:00" % (5 + i), "%02d:00" % (6 + i), html.escape(title), html.escape(pfm), html.escape(title))
-            for i, (ft, to, title, pfm) in enumerate(day_programs(day, "超A&G+")))
+            % ("%02d:00" % i, "%02d:00" % (i + 1), html.escape(title), html.escape(pfm), html.escape(title))
+            for i, (ft, to, title, pfm) in enumerate(day_programs(day, "超A&G+", 0)))
         return self.send("<!DOCTYPE html><html><head><meta charset=\"utf-8\"></head><body>%s</body></html>" % articles,
                          "text/html; charset=utf-8")
 

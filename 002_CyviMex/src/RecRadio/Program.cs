@@ -143,6 +143,10 @@ namespace CyviMex.RecRadio
                 Console.WriteLine(ex);
             }
 
+            // No message loop runs here, so the async recorders must continue on the thread pool,
+            // as they do with a tray icon on Windows; WinForms under Mono installs its context for it.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+
             // Parse failure sets exitSystem and hides the icon. WithParsed is then not run, so
             // Main returns without recording.
             result = Parser.Default.ParseArguments<RadioRacorderOptions>(args);

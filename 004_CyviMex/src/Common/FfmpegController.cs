@@ -35,7 +35,12 @@ namespace CyviMex.Common
         private string outfile;
         private Process ffmpegProcess = new Process();
         private bool isCanceled = false;
-        private ProgressDialog pd;
+        /// <summary>
+        /// The progress window (a ProgressDialog), held as object so that the class also loads
+        /// where WPF does not exist (RadioRecorder.exe under Mono).
+        /// </summary>
+        private object pd;
+        private ProgressDialog Dialog { get { return (ProgressDialog)pd; } }
         private TimeSpan convertMediaDuration = new TimeSpan();
         
         /// <summary>
@@ -124,13 +129,13 @@ namespace CyviMex.Common
                     Dispatcher dispatcher = Application.Current.Dispatcher;
                     if (dispatcher.CheckAccess())
                     {
-                        pd.Close();
+                        Dialog.Close();
                     }
                     else
                     {
                         dispatcher.Invoke((Action)(() =>
                         {
-                            pd.Close();
+                            Dialog.Close();
                         }));
                     }
                 }
@@ -190,8 +195,8 @@ namespace CyviMex.Common
                 };
                 // Any close, by the user or by Convert, goes through ProgressDialog_Closed, which
                 // kills ffmpeg if it is still running.
-                pd.Closed += new EventHandler(this.ProgressDialog_Closed);
-                pd.Show();
+                Dialog.Closed += new EventHandler(this.ProgressDialog_Closed);
+                Dialog.Show();
             }
             catch (Exception e)
             {
@@ -709,22 +714,7 @@ namespace CyviMex.Common
                         {
                             progressInfo = "Speed:" + speed + " | BitRate:" + bitrate + " | Size:" + size;
 
-                            if (Application.Current != null)
-                            {
-                                Dispatcher dispatcher = Application.Current.Dispatcher;
-                                if (dispatcher.CheckAccess())
-                                {
-                                    ProgressDialog_StatusChanged(convertMediaDuration, timeTS, progressInfo);
-                                }
-                                else
-                                {
-                                    // Invoke blocks this reader thread until the UI has updated.
-                                    dispatcher.Invoke((Action)(() =>
-                                    {
-                                        ProgressDialog_StatusChanged(convertMediaDuration, timeTS, progressInfo);
-                                    }));
-                                }
-                            }
+                            ShowProgress(timeTS, progressInfo);
                         }
                     }
                 }
@@ -732,6 +722,30 @@ namespace CyviMex.Common
                 {
                     ErrorLogs.Write(err, "CyviMex.Common.FfmpegController.ffmpegProcessOutputDataReceived");
                     return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Updates the dialog on the UI thread. Kept apart from the stderr handler, which every run
+        /// attaches, so that only a run with a dialog touches WPF.
+        /// </summary>
+        private void ShowProgress(TimeSpan timeTS, string progressInfo)
+        {
+            if (Application.Current != null)
+            {
+                Dispatcher dispatcher = Application.Current.Dispatcher;
+                if (dispatcher.CheckAccess())
+                {
+                    ProgressDialog_StatusChanged(convertMediaDuration, timeTS, progressInfo);
+                }
+                else
+                {
+                    // Invoke blocks this reader thread until the UI has updated.
+                    dispatcher.Invoke((Action)(() =>
+                    {
+                        ProgressDialog_StatusChanged(convertMediaDuration, timeTS, progressInfo);
+                    }));
                 }
             }
         }
@@ -744,11 +758,11 @@ namespace CyviMex.Common
                 {
                     // Ticks serve as bar units. The percentage is floored, e.g. 3 minutes done of
                     // 10 shows "30%".
-                    pd.ProgressBar.IsIndeterminate = false;
-                    pd.ProgressBar.Maximum = (double)duration.Ticks;
-                    pd.ProgressBar.Value = (double)time.Ticks;
-                    pd.PercentageTextBlock.Text = Math.Floor(((double)time.Ticks / (double)convertMediaDuration.Ticks * 100)).ToString() + "%";
-                    pd.ProgressInfosTextBlock.Text = progressInfo;
+                    Dialog.ProgressBar.IsIndeterminate = false;
+                    Dialog.ProgressBar.Maximum = (double)duration.Ticks;
+                    Dialog.ProgressBar.Value = (double)time.Ticks;
+                    Dialog.PercentageTextBlock.Text = Math.Floor(((double)time.Ticks / (double)convertMediaDuration.Ticks * 100)).ToString() + "%";
+                    Dialog.ProgressInfosTextBlock.Text = progressInfo;
                 }
                 catch (Exception e)
                 {
