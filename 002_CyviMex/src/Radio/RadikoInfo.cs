@@ -362,7 +362,10 @@ namespace CyviMex.Radio
                 {
                     return true;
                 }
-                ProcessStartInfo info = new ProcessStartInfo(pathSwfextract, options)
+                // Each argument is quoted, so a path keeps its backslashes however the runtime splits
+                // the command line.
+                string arguments = string.Join(" ", options.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(a => "\"" + a + "\""));
+                ProcessStartInfo info = new ProcessStartInfo(pathSwfextract, arguments)
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false

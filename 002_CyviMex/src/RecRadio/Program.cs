@@ -776,7 +776,7 @@ namespace CyviMex.RecRadio
                 bool isDel = true;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
-                rc.Rec(channel, newTitle, filename, user, pass, pfm);
+                rc.Rec(channel, newTitle, filename, user, pass, item.pfm);
             }
             catch (Exception ex)
             {
@@ -850,7 +850,7 @@ namespace CyviMex.RecRadio
                     rtf.MessageEvent += SpendTime;
                     // Rec is expected to return only when the download is done, because closing()
                     // follows right after it in this method.
-                    rtf.Rec(channel, title, item.filepath, startDateTime, endDateTime, item.onairtime, user, pass, pfm);
+                    rtf.Rec(channel, title, item.filepath, startDateTime, endDateTime, item.onairtime, user, pass, item.pfm);
                 } catch(Exception e)
                 {
                     Console.WriteLine(e.Message);
@@ -892,7 +892,7 @@ namespace CyviMex.RecRadio
                 string newTitle = title;
                 bool isDel = true;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
-                rr.Rec(channel, newTitle, filename, pfm);
+                rr.Rec(channel, newTitle, filename, item.pfm);
             }
             catch (Exception ex)
             {

@@ -83,8 +83,9 @@ namespace CyviMex.Common
             try
             {
                 // Slashes become underscores so a name containing "/" does not become extra
-                // folders. Backslashes are kept, so full Windows paths still work.
-                outfile = _outfile.Replace("/", "_");
+                // folders. Backslashes are kept, so full Windows paths still work; where "/" is
+                // the path separator itself (Mono), the path is kept as it is.
+                outfile = NoSlashInName(_outfile);
                 string ffmpegOption = "";
                 // -y lets ffmpeg overwrite an existing output without asking, since nobody can
                 // answer a prompt from the hidden process.
@@ -158,7 +159,7 @@ namespace CyviMex.Common
             // Runs ffmpeg on the calling thread and returns only after it exits. No dialog is
             // shown, no ExecuteCompleted is raised, and the source file is not checked for
             // existence.
-            outfile = _outfile.Replace("/", "_");
+            outfile = NoSlashInName(_outfile);
             string ffmpegOption = "";
             ffmpegOption += " -y"; //上書きモード
             ffmpegOption += " -i \"" + originalfile + "\""; //入力ファイル
@@ -169,6 +170,11 @@ namespace CyviMex.Common
             ffmpegOption += " \"" + outfile + "\""; //出力ファイル
             convertMediaDuration = new TimeSpan();
             this.Execute(ffmpegOption);
+        }
+
+        private static string NoSlashInName(string path)
+        {
+            return Path.DirectorySeparatorChar == '/' ? path : path.Replace("/", "_");
         }
 
         /// <summary>

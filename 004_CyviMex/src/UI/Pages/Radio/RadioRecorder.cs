@@ -120,12 +120,15 @@ namespace CyviMex.UI.Pages.Radio
         }
 
         /// <summary>
-        /// 録音ファイルの拡張子。mp3 で録る局（RadioRecorder.exe が -acodec mp3 にする局）以外は m4a。
+        /// 録音ファイルの拡張子。mp3 で録る局（RadioRecorder.exe が -acodec mp3 にする局）は mp3、
+        /// Opus をそのまま書く JCBA は opus、ほかは m4a。
         /// </summary>
         private static string GetExtension(string service)
         {
             switch (service)
             {
+                case RadioStationNames.Jcba:
+                    return ".opus";
                 case RadioStationNames.NonstopCasiopea:
                 case RadioStationNames.Shoutcast:
                 case "shoutcast":
