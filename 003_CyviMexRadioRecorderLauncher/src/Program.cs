@@ -31,7 +31,7 @@ namespace CyviMex.RadioRecorderLauncher
         {
             ProcessStartInfo processStartInfo = new ProcessStartInfo()
             {
-                FileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\RadioRecorder.exe",
+                FileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "RadioRecorder.exe"),
                 CreateNoWindow = true,
                 UseShellExecute = false,
                 Arguments = arguments
