@@ -38,7 +38,7 @@ HOSTS = [
     "musicbird-hls.leanstream.co", "stations.example", "web-cache.stream.ne.jp",
     "ottava.out.airtime.pro", "stream.backstagecafe.jp", "radio1.bitmedia.ne.jp",
     "hls1.bitmedia.ne.jp", "c13.radioboss.fm", "p4018-live.videog.jp", "hyades.shoutca.st",
-    "yp.shoutcast.com", "api.shoutcast.com",
+    "yp.shoutcast.com", "api.shoutcast.com", "nhks-vh.akamaihd.net",
 ]
 
 SEGMENT_SECONDS = 2
@@ -74,6 +74,12 @@ LISTENRADIO_CHANNELS = [("30058", "ミュージックバード"), ("30059", "ジ
 
 JCBA_STATIONS = [("fmblueshonan", "FMブルー湘南", "神奈川県"), ("fmkaruizawa", "FM軽井沢", "長野県")]
 COMMUNITY_STATIONS = [("CFM101", "エフエムさくら", "栃木県"), ("CFM102", "エフエムみなと", "東京都")]
+
+# NHK on-demand programmes: site id, name, genre
+NHK_ONDEMAND = [("0045", "音楽の泉", "音楽"), ("0164", "ラジオ深夜便", "教養"), ("6805", "まいにちスペイン語", "語学"),
+                ("0953", "基礎英語", "語学")]
+NHK_GENRES = ["ニュース", "音楽", "教養", "趣味・実用", "文芸", "ドキュメンタリー", "スポーツ", "バラエティ", "語学"]
+NHK_GOGAKU = [("english", "英語", [("kouza", "基礎英語"), ("radio", "ラジオ英会話")]), ("spanish", "スペイン語", [("kouza", "まいにちスペイン語")])]
 
 SHOUTCAST_GENRES = [("1", "Jazz", [("11", "Bebop"), ("12", "Swing")]), ("2", "Classical", []),
                     ("3", "Pop", [("31", "J-Pop")])]
@@ -285,7 +291,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
             "icraft.hs.llnwd.net": self.ag_stream, "www.joqr.co.jp": self.ag_timetable,
             "api.radimo.smen.biz": self.jcba_api, "musicbird-hls.leanstream.co": self.jcba_hls,
             "stations.example": self.station_lists, "yp.shoutcast.com": self.shoutcast_yp,
-            "api.shoutcast.com": self.shoutcast_api,
+            "api.shoutcast.com": self.shoutcast_api, "www2.nhk.or.jp": self.nhk_gogaku,
+            "nhks-vh.akamaihd.net": self.nhk_gogaku_stream,
         }.get(host)
         try:
             if route:
@@ -479,6 +486,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
     # -- NHK -----------------------------------------------------------------------------------
 
     def nhk_config(self, path):
+        if path.startswith("/radioondemand/"):
+            return self.nhk_ondemand(path)
         if path != "/radio/config/config_web.xml":
             return self.not_found()
         items = "".join(
@@ -490,10 +499,87 @@ class Handler(http.server.BaseHTTPRequestHandler):
         return self.send_xml("<radiru_config><stream_url>%s</stream_url></radiru_config>" % items)
 
     def nhk_stream(self, path):
+        m = re.fullmatch(r"/hls/vod/(\d+)/(\d+)/(index\.m3u8|\d+\.ts)", path)
+        if m and any(p[0] == m.group(1) for p in NHK_ONDEMAND):
+            return self.vod(path, "https://radio-stream.nhk.jp/hls/vod/%s/%s/" % (m.group(1), m.group(2)), 60)
         m = re.fullmatch(r"/hls/live/(\w+)/(r1|r2|fm)/.*", path)
         if not m or m.group(1) not in NHK_AREAS:
             return self.not_found()
         return self.hls(path, "/hls/live/%s/%s/" % (m.group(1), m.group(2)))
+
+    def nhk_ondemand_item(self, site_id, name, day):
+        return {"site_id": site_id, "program_name": name, "corner_id": "01", "corner_name": "", "media_code": "05",
+                "onair_date": day.strftime("%Y年%-m月%-d日") + "放送", "open_time": day.strftime("%Y-%m-%dT%H:%M:%S"),
+                "close_time": (day + datetime.timedelta(days=7)).strftime("%Y-%m-%dT%H:%M:%S"),
+                "detail_json": "https://www.nhk.or.jp/radioondemand/json/%s/bangumi_%s_01.json" % (site_id, site_id),
+                "link_url": "https://www.nhk.or.jp/radio/ondemand/detail.html?p=%s_01" % site_id,
+                "thumbnail_p": "", "thumbnail_c": ""}
+
+    def nhk_ondemand(self, path):
+        today = datetime.datetime.combine(datetime.date.today(), datetime.time(21))
+        if path == "/radioondemand/json/index_v3/index.json":
+            return self.send_json({"data_list": [self.nhk_ondemand_item(i, n, today - datetime.timedelta(days=1)) for i, n, g in NHK_ONDEMAND]})
+        if path == "/radioondemand/json/index_v3/index_housoubi.json":
+            days = [today - datetime.timedelta(days=d) for d in range(1, 4)]
+            return self.send_json({"onair_date_list": [
+                {"onair_date": d.strftime("%Y%m%d"), "data_list": [self.nhk_ondemand_item(i, n, d) for i, n, g in NHK_ONDEMAND]} for d in days]})
+        if path == "/radioondemand/json/index_v3/index_genre.json":
+            return self.send_json({"genre_list": [
+                {"genre": g, "data_list": [self.nhk_ondemand_item(i, n, today - datetime.timedelta(days=1)) for i, n, pg in NHK_ONDEMAND if pg == g]}
+                for g in NHK_GENRES]})
+        m = re.fullmatch(r"/radioondemand/json/(\d+)/bangumi_\d+_01\.json", path)
+        program = next((p for p in NHK_ONDEMAND if m and p[0] == m.group(1)), None)
+        if program is None:
+            return self.not_found()
+        days = [today - datetime.timedelta(days=d) for d in range(1, 3)]
+        files = [{"seq": str(n + 1), "file_id": "%s_%d" % (program[0], n), "file_title": "%s %s" % (program[1], d.strftime("%m/%d")),
+                  "file_title_sub": "", "file_name": "https://radio-stream.nhk.jp/hls/vod/%s/%d/index.m3u8" % (program[0], n),
+                  "open_time": d.isoformat(), "close_time": (d + datetime.timedelta(days=7)).isoformat(),
+                  "aa_vinfo4": "%s_%s" % (d.isoformat(), (d + datetime.timedelta(minutes=1)).isoformat()),
+                  "onair_date": d.strftime("%Y年%-m月%-d日") + "(" + "月火水木金土日"[d.weekday()] + ")放送"} for n, d in enumerate(days)]
+        return self.send_json({"main": {"site_id": program[0], "program_name": program[1], "media_code": "05",
+                                        "official_url": "https://www.nhk.or.jp/radio/", "detail_list": [
+                                            {"headline_id": "1", "headline": program[1] + "の放送", "headline_sub": "",
+                                             "headline_image": "", "site_detail": "", "file_list": files}]}})
+
+    def nhk_gogaku(self, path):
+        if path == "/gogaku/":
+            items = "".join('<li><dl><dt><a href="https://www2.nhk.or.jp/gogaku/%s/">%s</a></dt><dd></dd></dl></li>' % (lang, name)
+                            for lang, name, progs in NHK_GOGAKU)
+            return self.send('<html><body><div id="indexMainList"><ul>%s</ul></div></body></html>' % items, "text/html; charset=utf-8")
+        m = re.fullmatch(r"/gogaku/(\w+)/", path)
+        lang = next((l for l in NHK_GOGAKU if m and l[0] == m.group(1)), None)
+        if lang:
+            rows = "".join('<div class="programRow radio"><p class="thumbnail"><img src="https://www2.nhk.or.jp/gogaku/img/%s.png" /></p>'
+                           '<a href="https://www2.nhk.or.jp/gogaku/mygogaku/streaming/%s/%s/">聴く</a><p class="title">%s</p>'
+                           '<p class="text">%sの講座</p></div><!-- /programListBox -->' % (prog, lang[0], prog, title, title)
+                           for prog, title in lang[2])
+            return self.send("<html><body>%s</body></html>" % rows, "text/html; charset=utf-8")
+        m = re.fullmatch(r"/gogaku/mygogaku/streaming/(\w+)/(\w+)/", path)
+        if m:
+            return self.send("<html><script>var player_settings = {lang:'%s',program:'%s',isLimited:'false'};</script></html>"
+                             % m.groups(), "text/html; charset=utf-8")
+        m = re.fullmatch(r"/gogaku/st/xml/(\w+)/(\w+)/listdataflv\.xml", path)
+        if m:
+            today = datetime.date.today()
+            items = "".join('<music title="%s %d" hdate="%s放送分" kouza="%s" nendo="%d" active="%s" file="%s-%s-%s.mp4" />'
+                            % (m.group(2), n, (today - datetime.timedelta(days=n)).strftime("%-m月%-d日"), m.group(2), today.year,
+                               "0" if n == 3 else "1", m.group(1), m.group(2), (today - datetime.timedelta(days=n)).strftime("%Y%m%d"))
+                            for n in range(4))
+            return self.send_xml("<musicdata>%s</musicdata>" % items)
+        return self.not_found()
+
+    def nhk_gogaku_stream(self, path):
+        m = re.fullmatch(r"/i/gogaku-stream/(?:mp4|r)/([\w.-]+)/(master\.m3u8|\d+\.ts)", path)
+        if not m:
+            return self.not_found()
+        return self.vod(path, "https://nhks-vh.akamaihd.net/i/gogaku-stream/mp4/%s/" % m.group(1), 30)
+
+    def vod(self, path, base, seconds):
+        """A finished programme as VOD HLS: base + master.m3u8 and base + N.ts."""
+        if path.endswith(".ts"):
+            return self.send(STATE.media.segment(int(path.rsplit("/", 1)[1][:-3])), "video/mp2t")
+        return self.send(STATE.media.vod_playlist(base, seconds), "application/vnd.apple.mpegurl")
 
     def nhk_api(self, path):
         m = re.fullmatch(r"/r2/pg/list/4/(\d+)/(n1|n2|n3)/(\d{4}-\d{2}-\d{2})\.json", path)

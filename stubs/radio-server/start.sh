@@ -9,7 +9,7 @@ work=${1:-/tmp/radio-server}
 mkdir -p "$work"
 hosts=$(python3 "$here/server.py" --print-hosts)
 
-if [ ! -f "$work/server.crt" ]; then
+if [ ! -f "$work/server.crt" ] || [ "$(cat "$work/hosts" 2>/dev/null)" != "$hosts" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=radio-server local CA" \
     -keyout "$work/ca.key" -out "$work/ca.crt" >/dev/null 2>&1
   san=$(for h in $hosts localhost; do printf 'DNS:%s,' "$h"; done)
@@ -17,6 +17,7 @@ if [ ! -f "$work/server.crt" ]; then
   printf 'subjectAltName=%s\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n' "${san%,}" > "$work/ext.cnf"
   openssl x509 -req -in "$work/server.csr" -CA "$work/ca.crt" -CAkey "$work/ca.key" -CAcreateserial \
     -days 3650 -extfile "$work/ext.cnf" -out "$work/server.crt" >/dev/null 2>&1
+  echo "$hosts" > "$work/hosts"
 fi
 if ! cmp -s "$work/ca.crt" /usr/local/share/ca-certificates/radio-server.crt; then
   cp "$work/ca.crt" /usr/local/share/ca-certificates/radio-server.crt
@@ -24,8 +25,12 @@ if ! cmp -s "$work/ca.crt" /usr/local/share/ca-certificates/radio-server.crt; th
   cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null
 fi
 
-if ! grep -q "# radio-server" /etc/hosts; then
-  echo "127.0.0.1 $hosts # radio-server" >> /etc/hosts
+line="127.0.0.1 $hosts # radio-server"
+if ! grep -qxF "$line" /etc/hosts; then
+  # /etc/hosts may be a bind mount, so it is rewritten in place rather than replaced
+  grep -v "# radio-server$" /etc/hosts > "$work/hosts.new" || true
+  echo "$line" >> "$work/hosts.new"
+  cat "$work/hosts.new" > /etc/hosts
 fi
 
 if [ -f "$work/pid" ] && kill -0 "$(cat "$work/pid")" 2>/dev/null; then
