@@ -48,6 +48,24 @@ namespace CyviMex.Tests
             Assert.Equal(1, TestHost.Notifications("「" + title + "」の録音が終了しました。"));
         }
 
+        /// <summary>
+        /// --gettitle names the recording after the programme the station's guide lists now.
+        /// </summary>
+        [Theory]
+        [InlineData("listenradio", "30058", "ミュージックバード", 5)]
+        [InlineData("ag", "ag", "超A&G+", 0)]
+        public void GettitleNamesTheFileAfterTheGuide(string service, string channel, string name, int firstHour)
+        {
+            string dir = TestHost.NewFolder();
+            DateTime start = DateTime.Now;
+            TestHost.Recorder(10, "-s", service, "-c", channel, "--gettitle", "-o", Path.Combine(dir, "[局]x.m4a"));
+
+            int hour = start.Hour < firstHour ? start.Hour + 24 : start.Hour;
+            string title = string.Format("[局]{0} {1:00}時の番組", name, hour);
+            Assert.StartsWith(title + "_", TestHost.Recording(dir).Name);
+            Assert.Equal(title, TestHost.LibraryRow(dir)["title"]);
+        }
+
         [Fact]
         public void JcbaRecordsOpusFromTheWebSocket()
         {

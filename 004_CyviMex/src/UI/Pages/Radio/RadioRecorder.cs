@@ -66,7 +66,8 @@ namespace CyviMex.UI.Pages.Radio
             RadioProgram program = info.program;
             string options = "";
             options += "-s " + Quote(station.Service);
-            options += " -c " + Quote(station.Id);
+            // The recorder needs a channel; sound capture has no station id, only its service.
+            options += " -c " + Quote(string.IsNullOrEmpty(station.Id) ? station.Service : station.Id);
             string title = "[" + SpecialChars.Delete(station.Name) + "]" + SpecialChars.Delete(program.Title);
             string outFile = Properties.Settings.Default.SaveDirectory + "\\" + MediaType.Radio + "\\" + title + GetExtension(station.Service);
             options += " -o " + Quote(outFile);
