@@ -1,7 +1,6 @@
 using CyviMex.Radio;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace CyviMex.RecRadio
@@ -14,7 +13,6 @@ namespace CyviMex.RecRadio
     {
         private readonly RadikoInfo radiko = new RadikoInfo();
         private bool isLoggedIn = false;
-        private string tempFolder = Path.GetTempPath() + "CyviMex";
 
         /// <summary>
         /// ライブ録音。user と pass があればプレミアム会員としてログインし、エリア外の局も録る。
@@ -37,24 +35,13 @@ namespace CyviMex.RecRadio
         /// </summary>
         protected override string[] GetStream(string channel)
         {
-            string authkeyPath = tempFolder + "\\authkey.jpg";
-            string radikoPlayerPath = tempFolder + "\\radikoplayer.swf";
-            if (!getRadikoPlayer(radikoPlayerPath) || !getAuthkey(authkeyPath, "-b 12 " + radikoPlayerPath + " -o " + authkeyPath))
-            {
-                return null;
-            }
-            string token = getAuth(authkeyPath);
-            if (string.IsNullOrEmpty(token))
-            {
-                return null;
-            }
             List<Dictionary<string, string>> urls = radiko.getHlsUrlTaskAsync(channel).Result;
             Dictionary<string, string> stream = urls.FirstOrDefault(u => u["areafree"] == (isLoggedIn ? "1" : "0")) ?? urls.FirstOrDefault();
-            if (stream == null || string.IsNullOrEmpty(stream["url"]))
+            if (stream == null || string.IsNullOrEmpty(stream["url"]) || string.IsNullOrEmpty(stream["token"]))
             {
                 return null;
             }
-            return new[] { stream["url"], "-headers \"X-Radiko-AuthToken: " + token + "\"" };
+            return new[] { stream["url"], "-headers \"X-Radiko-AuthToken: " + stream["token"] + "\"" };
         }
 
         /// <summary>
