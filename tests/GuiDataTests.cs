@@ -116,6 +116,29 @@ namespace CyviMex.Tests
         }
 
         /// <summary>
+        /// A failed sign-in gives no playlist, and a download ffmpeg can't open ends "canceled"
+        /// with no file, so the queue adds nothing to the library.
+        /// </summary>
+        [Fact]
+        public async System.Threading.Tasks.Task TimeFreeDownloadThatFailsIsCanceled()
+        {
+            CyviMex.Properties.Settings.Default.SaveDirectory = TestHost.NewFolder();
+            var recorder = new RadioRecorder();
+            DateTime end = DateTime.Now.AddMinutes(-3);
+            string url = string.Format(recorder.playlistApiUrl, "LFR", end.AddMinutes(-1).ToString("yyyyMMddHHmm00"), end.ToString("yyyyMMddHHmm00"));
+            Assert.Empty(await new RadikoInfo().getTimefreePlaylistTaskAsync(url, "premium@example.com", "wrong"));
+
+            var item = new DownloadRecordItem { Service = "radiko", StationId = "LFR", StationName = "ニッポン放送", Title = "失敗", RecordingTime = DateTime.Now, FileUrl = url, isTimeFree = true };
+            var states = new List<string>();
+            string path = null;
+            recorder.RecordTimefreeprogressChanged += (i, state, size, time, bitrate, speed, file) => { lock (states) states.Add(state); path = file.Replace('\\', '/'); };
+            await recorder.RecDownloadAsync(item);
+
+            Assert.Equal("canceled", states.Last());
+            Assert.False(File.Exists(path));
+        }
+
+        /// <summary>
         /// A reservation becomes a RadioRecorder.exe command line: the password goes over
         /// re-encrypted so the recorder's key opens it, a weekly time-free booking repeats.
         /// </summary>

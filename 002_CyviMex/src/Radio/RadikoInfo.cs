@@ -486,24 +486,24 @@ namespace CyviMex.Radio
 
         /// <summary>
         /// タイムフリーのプレイリスト。playlistApiUrl（url そのもの）、authToken、
-        /// playlistUrl（url が返す m3u8 の中の最初のプレイリスト）を返す。認証に失敗したら authToken は無い。
+        /// playlistUrl（url が返す m3u8 の中の最初のプレイリスト）を返す。ログインか認証に失敗したら空。
         /// </summary>
         public async Task<Dictionary<string, string>> getTimefreePlaylistTaskAsync(string url, string email, string password)
         {
             return await Task.Run(() =>
             {
                 Dictionary<string, string> values = new Dictionary<string, string>();
-                if (!string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password))
+                if (!string.IsNullOrEmpty(email) && !string.IsNullOrEmpty(password) && !Login(email, password))
                 {
-                    Login(email, password);
+                    return values;
                 }
                 string authkeyPath = tempFolder + "\\authkey.jpg";
                 string token = getAuthTaskAsync(authkeyPath).Result;
-                values.Add("playlistApiUrl", url);
                 if (string.IsNullOrEmpty(token))
                 {
                     return values;
                 }
+                values.Add("playlistApiUrl", url);
                 values.Add("authToken", token);
                 try
                 {

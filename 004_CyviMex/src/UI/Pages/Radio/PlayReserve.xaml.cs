@@ -1019,28 +1019,8 @@ namespace CyviMex.UI.Pages.Radio
 
         private void SetCapture()
         {
-            try
-            {
-                // サウンドキャプチャーは放送局が無いので、キャプチャー自身を局とする
-                stations = new StationCollection();
-                RadioStation station = new RadioStation();
-                station.Service = "capture";
-                station.Id = "capture";
-                station.Name = "サウンドキャプチャー";
-                station.Area = new RadioStationArea { Id = "", Name = "" };
-                stations.Add(station);
-            }
-            catch (Exception e)
-            {
-                ErrorLogs.Write(e, "CyviMex.UI.Pages.Radio.PlayReserve.SetCapture");
-            }
-            if (stations.Count > 0)
-            {
-                EditReserveList_station.DisplayMemberPath = "Name";
-                EditReserveList_station.ItemsSource = null;
-                EditReserveList_station.ItemsSource = stations;
-                EditReserveList_station.SelectedIndex = 0;
-            }
+
+
         }
 
         // 選択されたサービスのラジオ局リストを取得する

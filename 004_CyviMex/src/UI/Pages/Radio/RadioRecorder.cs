@@ -32,7 +32,7 @@ namespace CyviMex.UI.Pages.Radio
         public delegate void ProgressChanged(DownloadRecordItem downloadRecordItem, string state, string size, string time, string bitrate, string speed, string filePath);
 
         /// <summary>
-        /// state は "recording"（進み具合）、"finished"（最後まで録れた）、"canceled"（止めた）
+        /// state は "recording"（進み具合）、"finished"（最後まで録れた）、"canceled"（止めた・録れなかった）
         /// </summary>
         public event ProgressChanged RecordTimefreeprogressChanged;
 
@@ -171,7 +171,7 @@ namespace CyviMex.UI.Pages.Radio
                 + (isShoutcast ? ".mp3" : ".m4a");
             if (isCanceled || string.IsNullOrEmpty(url) || !File.Exists(pathFfmpeg))
             {
-                RecordTimefreeprogressChanged?.Invoke(item, "canceled", "", "", "", "", "");
+                RecordTimefreeprogressChanged?.Invoke(item, "canceled", "", "", "", "", outFile);
                 return;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(outFile));
@@ -212,7 +212,8 @@ namespace CyviMex.UI.Pages.Radio
                 StopRecTimefree();
             }
             ffmpegProcess.WaitForExit();
-            RecordTimefreeprogressChanged?.Invoke(item, isCanceled ? "canceled" : "finished", "", "", "", "", outFile);
+            bool isFinished = !isCanceled && ffmpegProcess.ExitCode == 0 && File.Exists(outFile);
+            RecordTimefreeprogressChanged?.Invoke(item, isFinished ? "finished" : "canceled", "", "", "", "", outFile);
         }
 
         /// <summary>

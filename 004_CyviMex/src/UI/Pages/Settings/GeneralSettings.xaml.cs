@@ -123,18 +123,7 @@ namespace CyviMex.UI.Pages.Settings
         /// <param name="e"></param>
         private void TempPathButton_Click(object sender, RoutedEventArgs e)
         {
-            CommonOpenFileDialog openFolderDialog = new CommonOpenFileDialog("テンポラリフォルダ選択")
-            {
-                IsFolderPicker = true,
-                InitialDirectory = Properties.Settings.Default.TempDirectory,
-                DefaultDirectory = Properties.Settings.Default.TempDirectory
-            };
 
-            if (openFolderDialog.ShowDialog() == CommonFileDialogResult.Ok)
-            {
-                Properties.Settings.Default.TempDirectory = openFolderDialog.FileName;
-                Properties.Settings.Default.Save();
-            }
         }
 
 
