@@ -204,6 +204,21 @@ namespace CyviMex.Tests
         }
 
         /// <summary>
+        /// A SHOUTcast id the directory doesn't know ends the run at once, with no file and the
+        /// library's failure notification.
+        /// </summary>
+        [Fact]
+        public void ShoutcastUnknownStationEndsWithTheFailureNotice()
+        {
+            string dir = TestHost.NewFolder();
+            var run = TestHost.Recorder(20, "-s", "shoutcast", "-c", "99999", "-o", Path.Combine(dir, "unknown.mp3"));
+
+            Assert.Contains("Invalid URI", run.Output);
+            Assert.Empty(Directory.GetFiles(dir));
+            Assert.Equal(1, TestHost.Notifications("「unknown」のライブラリに登録出来ませんでした。"));
+        }
+
+        /// <summary>
         /// --cp copies (copy) or converts (an extension) into the folder under the name pattern
         /// of convert.config (%TITLE%_%YEARDATETIME%), with the station name removed on request.
         /// </summary>

@@ -17,7 +17,8 @@ namespace CyviMex.RecRadio
     /// </summary>
     abstract class HlsRecorder
     {
-        public bool isStoped = false;
+        // Nothing is recording until Rec starts, so a stop before that has nothing to wait for.
+        public bool isStoped = true;
 
         public delegate void MessageMethodDelegate(TimeSpan ts);
         public event MessageMethodDelegate MessageEvent;

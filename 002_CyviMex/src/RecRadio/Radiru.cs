@@ -9,12 +9,6 @@ namespace CyviMex.RecRadio
     /// </summary>
     class Radiru : HlsRecorder
     {
-        public Radiru()
-        {
-            // Nothing is recording until Rec starts, so a stop before that has nothing to wait for.
-            isStoped = true;
-        }
-
         public void Rec(string channel, string title, string filename, string pfm = "")
         {
             RecLoop(channel, title, filename, pfm);

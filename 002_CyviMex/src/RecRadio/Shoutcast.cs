@@ -129,7 +129,7 @@ namespace CyviMex.RecRadio
 
         private void RecStopFfmpeg()
         {
-            if (!process.HasExited)
+            if (process != null && !process.HasExited)
             {
                 process.Kill();
                 process.Close();
