@@ -89,50 +89,39 @@ namespace CyviMex.Tests
 
         /// <summary>
         /// Time-free save: the playlist API gives the chunk list and token, and the GUI's
-        /// RadioRecorder downloads it with ffmpeg, reporting progress and the finished file.
+        /// RadioRecorder downloads it with ffmpeg, reporting progress and the finished file. A
+        /// failed sign-in gives no playlist, and a download ffmpeg can't open ends "canceled" with
+        /// no file, so the queue adds nothing to the library.
         /// </summary>
         [Fact]
         public async System.Threading.Tasks.Task TimeFreeDownloadFromTheRecordingQueue()
         {
             CyviMex.Properties.Settings.Default.SaveDirectory = TestHost.NewFolder();
-            var recorder = new RadioRecorder();
             DateTime end = DateTime.Now.AddMinutes(-3);
-            string url = string.Format(recorder.playlistApiUrl, "LFR", end.AddMinutes(-1).ToString("yyyyMMddHHmm00"), end.ToString("yyyyMMddHHmm00"));
+            string url = string.Format(new RadioRecorder().playlistApiUrl, "LFR", end.AddMinutes(-1).ToString("yyyyMMddHHmm00"), end.ToString("yyyyMMddHHmm00"));
             Dictionary<string, string> playlist = await new RadikoInfo().getTimefreePlaylistTaskAsync(url, "", "");
             Assert.Equal(url, playlist["playlistApiUrl"]);
             Assert.Matches(@"^https://radiko\.jp/v2/api/ts/chunklist/60\.m3u8$", playlist["playlistUrl"]);
 
-            var item = new DownloadRecordItem { Service = "radiko", StationId = "LFR", StationName = "ニッポン放送", Title = "番組(TimeFree)", Pfm = "出演者",
-                StartTime = end.AddMinutes(-1), EndTime = end, RecordingTime = DateTime.Now, FileUrl = playlist["playlistApiUrl"], authToken = playlist["authToken"], isTimeFree = true };
             var states = new List<string>();
             string path = null;
-            recorder.RecordTimefreeprogressChanged += (i, state, size, time, bitrate, speed, file) => { lock (states) states.Add(state); path = file.Replace('\\', '/'); };
-            await recorder.RecDownloadAsync(item);
+            async System.Threading.Tasks.Task Download(DownloadRecordItem item)
+            {
+                states.Clear();
+                var recorder = new RadioRecorder();
+                recorder.RecordTimefreeprogressChanged += (i, state, size, time, bitrate, speed, file) => { lock (states) states.Add(state); path = file.Replace('\\', '/'); };
+                await recorder.RecDownloadAsync(item);
+            }
+            await Download(new DownloadRecordItem { Service = "radiko", StationId = "LFR", StationName = "ニッポン放送", Title = "番組(TimeFree)", Pfm = "出演者",
+                StartTime = end.AddMinutes(-1), EndTime = end, RecordingTime = DateTime.Now, FileUrl = playlist["playlistApiUrl"], authToken = playlist["authToken"], isTimeFree = true });
 
             Assert.Contains("recording", states);
             Assert.Equal("finished", states.Last());
             Assert.InRange(TestHost.Duration(path), 58, 64);
             Assert.Contains("artist=出演者", RecorderTests.Tags(path));
-        }
 
-        /// <summary>
-        /// A failed sign-in gives no playlist, and a download ffmpeg can't open ends "canceled"
-        /// with no file, so the queue adds nothing to the library.
-        /// </summary>
-        [Fact]
-        public async System.Threading.Tasks.Task TimeFreeDownloadThatFailsIsCanceled()
-        {
-            CyviMex.Properties.Settings.Default.SaveDirectory = TestHost.NewFolder();
-            var recorder = new RadioRecorder();
-            DateTime end = DateTime.Now.AddMinutes(-3);
-            string url = string.Format(recorder.playlistApiUrl, "LFR", end.AddMinutes(-1).ToString("yyyyMMddHHmm00"), end.ToString("yyyyMMddHHmm00"));
             Assert.Empty(await new RadikoInfo().getTimefreePlaylistTaskAsync(url, "premium@example.com", "wrong"));
-
-            var item = new DownloadRecordItem { Service = "radiko", StationId = "LFR", StationName = "ニッポン放送", Title = "失敗", RecordingTime = DateTime.Now, FileUrl = url, isTimeFree = true };
-            var states = new List<string>();
-            string path = null;
-            recorder.RecordTimefreeprogressChanged += (i, state, size, time, bitrate, speed, file) => { lock (states) states.Add(state); path = file.Replace('\\', '/'); };
-            await recorder.RecDownloadAsync(item);
+            await Download(new DownloadRecordItem { Service = "radiko", StationId = "LFR", StationName = "ニッポン放送", Title = "失敗", RecordingTime = DateTime.Now, FileUrl = url, isTimeFree = true });
 
             Assert.Equal("canceled", states.Last());
             Assert.False(File.Exists(path));
