@@ -12,7 +12,9 @@ namespace CyviMex.Common
             try
             {
                 System.Net.WebRequest req = System.Net.WebRequest.Create(url);
-                System.Net.WebResponse res = req.GetResponse();
+                using (System.Net.WebResponse res = req.GetResponse())
+                {
+                }
             }
             catch
             {
