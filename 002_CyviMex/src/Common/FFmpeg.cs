@@ -119,6 +119,7 @@ namespace CyviMex.Common
 
             try
             {
+                ffmpegProcess = new Process();
                 ffmpegProcess.StartInfo.CreateNoWindow = true;
                 ffmpegProcess.StartInfo.UseShellExecute = false;
                 ffmpegProcess.StartInfo.FileName = pathFfmpeg;
