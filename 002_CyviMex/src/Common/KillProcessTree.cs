@@ -58,7 +58,10 @@ namespace CyviMex.Common
                 {
                     if (process.Id == p.GetParentProcessId())
                     {
-                        process.Kill();
+                        if (!process.HasExited)
+                        {
+                            process.Kill();
+                        }
                         p.Kill();
                     }
                 }
