@@ -20,7 +20,9 @@ namespace CyviMex.Common
         private Process ffmpegProcess = new Process();
         void Mp4Box_Exited(object sender, EventArgs e)
         {
-            MessageEvent("Completed");
+            MessageMethodDelegate handler = MessageEvent;
+            if (handler != null)
+                handler("Completed");
         }
 
 
