@@ -54,8 +54,8 @@ namespace CyviMex.Common
             if (pcinfo.PhysicalAddress == null) pcinfo.PhysicalAddress = "";
             if (pcinfo.OSVersion == null) pcinfo.OSVersion = "";
             if (pcinfo.OSBit == null) pcinfo.OSBit = "";
-            if (pi.OSName == null) pcinfo.CSDVersion = "";
-            if (pcinfo.CSDVersion == null) pcinfo.CPUName = notgetString;
+            if (pcinfo.CSDVersion == null) pcinfo.CSDVersion = "";
+            if (pcinfo.CPUName == null) pcinfo.CPUName = notgetString;
             if (pcinfo.MemoryVisibleSize == null) pcinfo.MemoryVisibleSize = "";
             if (pcinfo.MemoryVirtualSize == null) pcinfo.MemoryVirtualSize = "";
             if (pcinfo.MemoryType == null) pcinfo.MemoryType = "";
