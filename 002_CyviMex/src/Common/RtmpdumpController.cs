@@ -41,6 +41,7 @@ namespace CyviMex.Common
                 rtmpdumpProcess.StartInfo.FileName = pathRtmpdump;
                 rtmpdumpProcess.StartInfo.Arguments = option;
                 rtmpdumpProcess.Start();
+                rtmpdumpProcess.BeginOutputReadLine();
             }
             catch (Exception ex)
             {
