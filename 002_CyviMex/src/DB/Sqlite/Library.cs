@@ -288,7 +288,7 @@ ORDER BY id DESC";
 				sql += " AND";
 				sql += " TAGMAP.mediatype = " + mediaType;
 
-				if (mediaIdList != null && mediaIdList.Length > 0)
+				if (mediaIdList != null)
 				{
 					sql += " AND";
 					sql += " TAGMAP.media_id IN (";
