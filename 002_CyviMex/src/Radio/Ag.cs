@@ -205,6 +205,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -302,8 +303,9 @@ namespace CyviMex.Radio
                     {
                         // Ten seconds are added to ffmpeg's reported time before it is passed on,
                         // e.g. "00:01:00.00" is reported as 1:10.
-                        TimeSpan curTime = TimeSpan.Parse(strCurTime) + new TimeSpan(0, 0, 10);
-                        MessageEvent(curTime);
+                        TimeSpan curTime;
+                        if (TimeSpan.TryParse(strCurTime, out curTime))
+                            MessageEvent(curTime + new TimeSpan(0, 0, 10));
                     }
                     else
                     {
