@@ -55,9 +55,9 @@ namespace CyviMex.Radio
                 // Only pieces that actually exist on disk are kept, so an attempt that produced no
                 // file is left out of the join.
                 if (File.Exists(outfilename)) filelist.Add(outfilename);
-                // _recStop is only set by RecStopFfmpeg while ffmpeg is still running. A network
-                // drop that ends ffmpeg by itself leaves it false, so recording restarts into a
-                // new piece after a one-second pause.
+                // _recStop is set by RecStop, or by RecStopFfmpeg while ffmpeg is still running.
+                // A network drop that ends ffmpeg by itself leaves it false, so recording restarts
+                // into a new piece after a one-second pause.
                 if (!_recStop) System.Threading.Thread.Sleep(1000);
             } while (!this._recStop);
 
@@ -100,6 +100,7 @@ namespace CyviMex.Radio
         }
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -193,8 +194,8 @@ namespace CyviMex.Radio
                     // Lines without a time value give an empty group and are only logged.
                     if (strTime != "")
                     {
-                        TimeSpan tspan = TimeSpan.Parse(strTime);
-                        MessageEvent(tspan);
+                        TimeSpan tspan;
+                        if (TimeSpan.TryParse(strTime, out tspan)) MessageEvent(tspan);
                     }
                 }
             });
