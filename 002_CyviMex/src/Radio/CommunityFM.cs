@@ -111,6 +111,7 @@ namespace CyviMex.Radio
 		public void Rec(String id, String title, String filename)
 		{
 			isStoped = false;
+			_recStop = false;
 			String fn = filename;
 			outFileName = filename;
 			List<string> filenames = new List<string>();
@@ -176,6 +177,7 @@ namespace CyviMex.Radio
 
 		public void RecStop()
 		{
+			_recStop = true;
 			RecStopFfmpeg();
 		}
 
@@ -326,8 +328,8 @@ namespace CyviMex.Radio
 
 		bool _recStop = false;
 		/// <summary>
-		/// _recStop is set only while ffmpeg is still running, which means only for a stop asked
-		/// from outside. The call made after WaitForExit in RecFfmpeg finds the process already
+		/// _recStop is set by RecStop, and here only while ffmpeg is still running, which means
+		/// only for a stop asked from outside. The call made after WaitForExit in RecFfmpeg finds the process already
 		/// exited, so a dropout leaves _recStop false and Rec records another part.
 		/// </summary>
 		private void RecStopFfmpeg()
