@@ -153,6 +153,7 @@ namespace CyviMex.Radio
         /// </summary>
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -259,11 +260,11 @@ namespace CyviMex.Radio
                     System.Text.RegularExpressions.Match m2;
                     m2 = re2.Match(msg);
                     string timestring = m2.Groups[1].ToString().Trim();
-                    // Lines without " time=... " produce no event; a matched value must parse as a
-                    // TimeSpan or the handler throws.
-                    if (timestring != "")
+                    // Lines without " time=... " produce no event; a matched value that does not
+                    // parse as a TimeSpan is skipped.
+                    TimeSpan ts;
+                    if (timestring != "" && TimeSpan.TryParse(timestring, out ts))
                     {
-                        TimeSpan ts = TimeSpan.Parse(timestring);
                         // Raised without a null check, so a subscriber must be attached before
                         // recording starts.
                         MessageEvent(ts); //イベント発行
@@ -279,6 +280,7 @@ namespace CyviMex.Radio
             //ffmpeg録音開始
             ffmpegProcess.Start();
             ffmpegProcess.BeginErrorReadLine();
+            if (this._recStop) RecStopFfmpeg();
 
 
 
@@ -320,8 +322,8 @@ namespace CyviMex.Radio
         {
             try
             {
-                // _recStop is set only while ffmpeg is still running; a stop request between
-                // attempts sets nothing.
+                // Here _recStop is set only while ffmpeg is still running; RecStop sets it for a
+                // stop request between attempts.
                 if (ffmpegProcess != null && !ffmpegProcess.HasExited)
                 {
                     //録音中断フラグ
