@@ -288,7 +288,7 @@ namespace CyviMex.Radio
                                 // ffplay keep reading the file while it is still growing.
                                 await Task.Delay(1000);
                                 if (ffplay == null) ffplay = new FfplayController();
-                                ffplay.StartFFPLAY("-vn -nodisp -infbuf -i " + tempPath);
+                                ffplay.StartFFPLAY("-vn -nodisp -infbuf -i \"" + tempPath + "\"");
                             };
                             websocket.Closed += (s, e) =>
                             {
@@ -704,6 +704,7 @@ namespace CyviMex.Radio
 
         public void RecStop2()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -794,23 +795,26 @@ namespace CyviMex.Radio
                     System.Text.RegularExpressions.Regex parser = new System.Text.RegularExpressions.Regex(@" time=(.*?) ", RegexOptions.IgnoreCase);
                     System.Text.RegularExpressions.Match m = parser.Match(strLine);
                     string timeString = m.Groups[1].ToString().Trim();
+                    var handler = MessageEvent;
                     if (timeString != "")
                     {
-                        // TimeSpan.Parse throws on a value it cannot read, such as "N/A". The
-                        // exception is raised inside the ErrorDataReceived callback, not in
-                        // RecFfmpeg.
-                        var timeSpan = TimeSpan.Parse(timeString) + new TimeSpan(0, 0, 10);
+                        // A value that cannot be read, such as "N/A", is skipped without
+                        // reporting.
+                        TimeSpan parsedTime;
+                        if (TimeSpan.TryParse(timeString, out parsedTime))
+                        {
+                            var timeSpan = parsedTime + new TimeSpan(0, 0, 10);
 
 
-                        MessageEvent(timeSpan);
+                            if (handler != null) handler(timeSpan);
+                        }
 
                     }
                     else
                     {
                         // Any stderr line without a time value reports a fixed 30 seconds.
-                        // MessageEvent is invoked without a null check, so a subscriber must be
-                        // attached before recording starts.
-                        MessageEvent(TimeSpan.Parse("00:00:30"));
+                        // Nothing is reported when no subscriber is attached.
+                        if (handler != null) handler(TimeSpan.Parse("00:00:30"));
                     }
                 }
             };
@@ -843,7 +847,7 @@ namespace CyviMex.Radio
                 if (this.ffmpegProcess != null && !this.ffmpegProcess.HasExited)
                 {
                     // _recStop is set before ffmpeg is asked to quit. Rec2's loop then ends after
-                    // this pass instead of reconnecting, and the flag is only set while an ffmpeg
+                    // this pass instead of reconnecting. Here the flag is only set while an ffmpeg
                     // process is still running.
                     _recStop = true;
 
