@@ -219,6 +219,20 @@ namespace CyviMex.Tests
         }
 
         /// <summary>
+        /// A ListenRadio channel with no stream starts no ffmpeg and retries each second; Ctrl+C
+        /// still ends the run, with no file.
+        /// </summary>
+        [Fact]
+        public void ListenRadioUnknownChannelStopsOnCtrlC()
+        {
+            string dir = TestHost.NewFolder();
+            var run = TestHost.Recorder(4, "-s", "listenradio", "-c", "99999", "-o", Path.Combine(dir, "none.m4a"));
+
+            Assert.Contains("No StreamUrl", run.Output);
+            Assert.Empty(Directory.GetFiles(dir));
+        }
+
+        /// <summary>
         /// --cp copies (copy) or converts (an extension) into the folder under the name pattern
         /// of convert.config (%TITLE%_%YEARDATETIME%), with the station name removed on request.
         /// </summary>

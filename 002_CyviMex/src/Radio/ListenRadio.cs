@@ -216,8 +216,8 @@ namespace CyviMex.Radio
                 // the join list.
                 if (File.Exists(outFileN)) outfiles.Add(outFileN);
 
-                // _recStop is set only by RecStopFfmpeg, so the loop ends only after a stop
-                // request reaches a running encoder.
+                // _recStop is set by RecStop or by RecStopFfmpeg while an encoder runs, so the
+                // loop ends after a stop request.
                 if (!_recStop) Thread.Sleep(1000);
             } while (!_recStop);
 
@@ -261,6 +261,7 @@ namespace CyviMex.Radio
         #region FFMPEG
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -349,7 +350,9 @@ namespace CyviMex.Radio
                              // Progress shown is the encoder time plus ten seconds, for example
                              // time=00:01:05.20 reports 00:01:15.2. Lines without a time report a
                              // fixed 30 seconds.
-                             var tss = TimeSpan.Parse(tms) + new TimeSpan(0,0,10);
+                             TimeSpan tsp;
+                             if (!TimeSpan.TryParse(tms, out tsp)) tsp = TimeSpan.Parse("00:00:20");
+                             var tss = tsp + new TimeSpan(0,0,10);
                              // MessageEvent must have a subscriber, or Invoke throws on this
                              // reader thread.
                              MessageEvent.Invoke(tss);
@@ -399,8 +402,8 @@ namespace CyviMex.Radio
         {
             try
             {
-                // The stop flag is set only while a process is running. A stop requested between
-                // attempts is lost, and the next attempt then runs.
+                // Here the stop flag is set only while a process is running. RecStop sets it
+                // itself, so a stop requested between attempts also ends the loop.
                 if (ffmpegProcess != null && !ffmpegProcess.HasExited)
                 {
                     _recStop = true;
