@@ -113,6 +113,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -200,8 +201,8 @@ namespace CyviMex.Radio
                          // offset, and lines without a time send nothing.
                          if (tms != "")
                          {
-                             var tss = TimeSpan.Parse(tms) ;
-                             MessageEvent.Invoke(tss);
+                             TimeSpan tss;
+                             if (TimeSpan.TryParse(tms, out tss)) MessageEvent.Invoke(tss);
                          }
                      }
                  }
