@@ -120,6 +120,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -213,10 +214,11 @@ namespace CyviMex.Radio
                     string str = match.Groups[1].ToString().Trim();
                     if (str != "")
                     {
-                        // The progress time is read from ffmpeg's stderr status line; MessageEvent
-                        // must have a subscriber, or this call throws on the reader thread.
-                        TimeSpan ts = TimeSpan.Parse(str);
-                        MessageEvent(ts);
+                        // The progress time is read from ffmpeg's stderr status line; it is passed
+                        // on only when it parses and MessageEvent has a subscriber.
+                        TimeSpan ts;
+                        MessageMethodDelegate handler = MessageEvent;
+                        if (TimeSpan.TryParse(str, out ts) && handler != null) handler(ts);
                     }
                 }
             };
@@ -246,8 +248,8 @@ namespace CyviMex.Radio
         }
 
         /// <summary>
-        /// Sending q on stdin lets ffmpeg finalise the file before it exits. _recStop is set only
-        /// while ffmpeg is still running, so a stop that arrives between attempts is not seen.
+        /// Sending q on stdin lets ffmpeg finalise the file before it exits. _recStop is set here only
+        /// while ffmpeg is still running; RecStop sets it itself, so a stop between attempts is seen.
         /// </summary>
         private void RecStopFfmpeg()
         {
