@@ -109,6 +109,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -201,8 +202,8 @@ namespace CyviMex.Radio
                     string str = match.Groups[1].ToString().Trim();
                     if (str != "")
                     {
-                        TimeSpan ts = TimeSpan.Parse(str);
-                        MessageEvent(ts);
+                        TimeSpan ts;
+                        if (TimeSpan.TryParse(str, out ts)) MessageEvent?.Invoke(ts);
                     }
                 }
             };
