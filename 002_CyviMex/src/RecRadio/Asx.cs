@@ -31,6 +31,8 @@ namespace CyviMex.RecRadio
 
 		private System.Diagnostics.Process ffmpegProcess;
 
+		private readonly object stopLock = new object();
+
 		#endregion
 
 
@@ -118,9 +120,9 @@ namespace CyviMex.RecRadio
 
 					var time = match.Groups[1].ToString().Trim();
 
-					if (time != "")
+					TimeSpan Total;
+					if (time != "" && TimeSpan.TryParse(time, out Total))
 					{
-						TimeSpan Total = TimeSpan.Parse(time);
 						MessageEvent(Total);
 					}
 				}
@@ -136,12 +138,16 @@ namespace CyviMex.RecRadio
 		//停止
 		private void RecStopFfmpeg()
 		{
-			if (ffmpegProcess != null && !ffmpegProcess.HasExited)
+			lock (stopLock)
 			{
-				// Standard input is not redirected here, so stopping kills ffmpeg instead of
-				// asking it to quit.
-				ffmpegProcess.Kill();
-				ffmpegProcess.Close();
+				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
+				{
+					// Standard input is not redirected here, so stopping kills ffmpeg instead of
+					// asking it to quit.
+					ffmpegProcess.Kill();
+					ffmpegProcess.Close();
+					ffmpegProcess = null;
+				}
 			}
 		}
 
