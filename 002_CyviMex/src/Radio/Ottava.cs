@@ -154,6 +154,7 @@ namespace CyviMex.Radio
 		/// </summary>
 		public void RecStop()
 		{
+			_recStop = true;
 			RecStopFfmpeg();
 		}
 
@@ -257,9 +258,9 @@ namespace CyviMex.Radio
 
 					var time = match.Groups[1].ToString().Trim();
 
-					if (time != "")
+					TimeSpan Total;
+					if (time != "" && TimeSpan.TryParse(time, out Total))
 					{
-						TimeSpan Total = TimeSpan.Parse(time);
 						// The reported time is the current piece only, so it starts again from
 						// zero after each reconnect.
 						MessageEvent(Total);
@@ -299,8 +300,8 @@ namespace CyviMex.Radio
 			{
 				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
 				{
-					// The stop flag is set only while ffmpeg is running, which is what ends the
-					// retry loop in Rec.
+					// The stop flag is set here only while ffmpeg is running (RecStop sets it too),
+					// which is what ends the retry loop in Rec.
 					_recStop = true;
 
 					var writer = ffmpegProcess.StandardInput;
