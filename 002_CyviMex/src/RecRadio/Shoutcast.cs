@@ -109,10 +109,11 @@ namespace CyviMex.RecRadio
 
                         string time = matchTime.Groups[1].ToString().Trim();
 
-                        if (time != "")
+                        TimeSpan ts;
+                        if (time != "" && TimeSpan.TryParse(time, out ts))
                         {
                             //InvokeはEventの呼び出し
-                            MessageEvent(TimeSpan.Parse(time));
+                            MessageEvent(ts);
                         }
 
                     }
