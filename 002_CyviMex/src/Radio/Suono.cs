@@ -151,6 +151,7 @@ namespace CyviMex.Radio
 		/// </summary>
 		public void RecStop()
 		{
+			_recStop = true;
 			RecStopFfmpeg();
 		}
 
@@ -305,8 +306,8 @@ namespace CyviMex.Radio
 			{
 				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
 				{
-					// The stop flag is set only while ffmpeg runs, which is what ends the retry
-					// loop in Rec.
+					// Here the stop flag is set only while ffmpeg runs, which is what ends the retry
+					// loop in Rec; RecStop also sets it directly.
 					_recStop = true;
 
 					var writer = ffmpegProcess.StandardInput;
