@@ -154,6 +154,7 @@ namespace CyviMex.RecRadio
 		/// </summary>
 		public void RecStop()
 		{
+			_recStop = true;
 			RecStopFfmpeg();
 		}
 
@@ -292,8 +293,8 @@ namespace CyviMex.RecRadio
 			{
 				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
 				{
-					// The stop flag is set only while ffmpeg runs, which is what ends the retry
-					// loop in Rec.
+					// Here the stop flag is set only while ffmpeg runs; RecStop also sets it, which
+					// is what ends the retry loop in Rec.
 					_recStop = true;
 
 					var writer = ffmpegProcess.StandardInput;
