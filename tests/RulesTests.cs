@@ -63,7 +63,8 @@ namespace CyviMex.Tests
 
         /// <summary>
         /// Tag options start with a space, leave out empty values, keep quotes and backslashes
-        /// inside one argument, and are left out when tag writing is switched off.
+        /// inside one argument, and are left out when tag writing is switched off; a broken
+        /// convert.config is rewritten with the defaults.
         /// </summary>
         [Fact]
         public void Id3OptionsQuoteValuesAndFollowTheSetting()
@@ -72,7 +73,10 @@ namespace CyviMex.Tests
             Assert.Equal(" -metadata \"title=Say \\\"hi\\\" C:\\\\\" -metadata \"album=局\" -metadata \"album_artist=局\" -metadata \"date=2024-01-05\" -metadata \"genre=Radio\"", options);
 
             var settings = new ConvertSettings();
+            Directory.CreateDirectory(Path.GetDirectoryName(settings.GetSettingPath()));
+            File.WriteAllText(settings.GetSettingPath(), "broken");
             settings.LoadFromXmlFile();
+            Assert.Contains("<RadioAddID3>", File.ReadAllText(settings.GetSettingPath()));
             settings.Instance.RadioAddID3 = false;
             settings.SaveToXmlFile();
             try

@@ -270,6 +270,8 @@ namespace CyviMex.Share
             catch (Exception)
             {
                 // シリアル化失敗したら、保存の設定を保存して、起動続きます。
+                if (streamReader != null)
+                    streamReader.Close();
                 this.SaveToXmlFile();
             }
             finally
