@@ -62,7 +62,7 @@ namespace CyviMex.Common
             FfprobeInfoDuration ffprobeInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<FfprobeInfoDuration>(this.Execute(ffprobeOption));
             // The fraction is truncated: "3599.874000" gives 3599 s. This throws if ffprobe
             // printed no format or duration.
-            return new TimeSpan(0, 0, (int)double.Parse(ffprobeInfo.format.duration));
+            return new TimeSpan(0, 0, (int)double.Parse(ffprobeInfo.format.duration, System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
