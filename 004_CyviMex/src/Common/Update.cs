@@ -49,8 +49,9 @@ namespace CyviMex.Common
                     Timeout = TimeSpan.FromMinutes(5)
                 }.GetAsync(uriNewVersion);
                 var res = await get;
+                res.EnsureSuccessStatusCode();
                 var result = await res.Content.ReadAsStringAsync();
-                newVersion = result;
+                newVersion = result.Trim();
             }
             return newVersion;
         }
