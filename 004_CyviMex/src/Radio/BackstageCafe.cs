@@ -137,6 +137,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -232,14 +233,18 @@ namespace CyviMex.Radio
                     // Reads ffmpeg's progress field, e.g. " time=00:01:23.45 " gives 1 minute
                     // 23.45 seconds.
                     string strTime = reg.Match(strLog).Groups[1].ToString().Trim();
-                    if (strTime != "")
+                    TimeSpan ts;
+                    if (strTime != "" && TimeSpan.TryParse(strTime, out ts))
                     {
-                        TimeSpan ts = TimeSpan.Parse(strTime);
                         MessageEvent(ts);
                     }
                 }
             });
 
+            if (_recStop)
+            {
+                return;
+            }
             ffmpegProcess.Start();
             // Reading stderr can only begin after Start. Reading it keeps ffmpeg from stalling on
             // a full pipe.
@@ -270,7 +275,7 @@ namespace CyviMex.Radio
 
         /// <summary>
         /// Sending "q" on stdin lets ffmpeg finish the file properly. _recStop is set only while a
-        /// process is running, so a stop request between parts does not end the loop.
+        /// process is running, so a natural exit does not end the loop.
         /// </summary>
         private void RecStopFfmpeg()
         {
