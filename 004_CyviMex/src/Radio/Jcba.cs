@@ -701,6 +701,7 @@ namespace CyviMex.Radio
         /// <summary>Recを終了させるメソッド</summary>
         public void RecStop2()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
