@@ -242,6 +242,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
         private System.Diagnostics.Process ffmpegProcess;
@@ -336,9 +337,10 @@ namespace CyviMex.Radio
                     //時刻抽出
                     Regex ftp = new Regex(@" time=(.*?) ", RegexOptions.IgnoreCase);
                     string ftt = ftp.Match(_s).Groups[1].ToString().Trim();
-                    if (ftt != "")
+                    TimeSpan ts;
+                    if (ftt != "" && TimeSpan.TryParse(ftt, out ts))
                     {
-                        TimeSpan ts = TimeSpan.Parse(ftt) + new TimeSpan(0, 0, 10);
+                        ts = ts + new TimeSpan(0, 0, 10);
                         MessageEvent(ts); 
                     }
                     else 
