@@ -187,7 +187,7 @@ namespace CyviMex.Radio
                     Match sm = sr.Match(html);
                     // Splits naively on ',' and then ':'. Only the text between the first and
                     // second colon is kept as the value, and quotes are stripped. Example: "lang:
-                    // 'en'" gives " en".
+                    // 'en'" gives "en".
                     string[] player_settings = sm.Groups[1].Value.Split(',');
                     foreach (string ss in player_settings)
                     {
@@ -198,7 +198,7 @@ namespace CyviMex.Radio
                         }
                         else if (s[0].Trim() == "lang")
                         {
-                            setting.lang = s[1].Replace("'", "");
+                            setting.lang = s[1].Replace("'", "").Trim();
                         }
                         else if (s[0].Trim() == "program")
                         {
@@ -206,9 +206,9 @@ namespace CyviMex.Radio
                         }
                         else if (s[0].Trim() == "isLimited")
                         {
-                            // Only the exact text "true" counts. Any other value, including one
-                            // with surrounding spaces, gives false.
-                            if (s[1].Replace("'", "") == "true")
+                            // Only the text "true", ignoring surrounding spaces, counts. Any other
+                            // value gives false.
+                            if (s[1].Replace("'", "").Trim() == "true")
                             {
                                 setting.isLimited = true;
                             }
