@@ -63,16 +63,15 @@ namespace CyviMex.Radio
 
                         var id = (Newtonsoft.Json.Linq.JValue)value["id"];
                         var title = (Newtonsoft.Json.Linq.JValue)value["title"];
-                        // Throws if an entry has no "image" object, which aborts the whole loop,
-                        // not just this entry.
-                        var image = (Newtonsoft.Json.Linq.JValue)value["image"]["url"];
+                        // Yields null if an entry has no "image" object or no "url" in it.
+                        var image = (Newtonsoft.Json.Linq.JValue)value.SelectToken("image.url");
                         var updated = (Newtonsoft.Json.Linq.JValue)value["updated"];
                         var display = (Newtonsoft.Json.Linq.JValue)value["display"];
                         var contents = (Newtonsoft.Json.Linq.JArray)value["contents"];
 
                         if (id.Value != null) program.id = id.Value.ToString();
                         if (title.Value != null) program.title = title.Value.ToString();
-                        if (image.Value != null) program.image = image.Value.ToString();
+                        if (image != null && image.Value != null) program.image = image.Value.ToString();
                         if (updated.Value != null) program.update = updated.Value.ToString();
 
                         // An entry is listed only if a later step sets this to true.
@@ -119,7 +118,7 @@ namespace CyviMex.Radio
                                     var contentUrl = (Newtonsoft.Json.Linq.JValue)value2["streaming_url"];
                                     if (contentUrl != null)
                                     {
-                                        if (!string.IsNullOrEmpty(contentUrl.Value.ToString()))
+                                        if (contentUrl.Value != null && !string.IsNullOrEmpty(contentUrl.Value.ToString()))
                                         {
                                             program.url = contentUrl.Value.ToString();
                                         }
@@ -129,7 +128,7 @@ namespace CyviMex.Radio
                                     var contentImage = (Newtonsoft.Json.Linq.JValue)value2["poster_image_url"];
                                     if (contentImage != null)
                                     {
-                                        if (!string.IsNullOrEmpty(contentImage.Value.ToString()))
+                                        if (contentImage.Value != null && !string.IsNullOrEmpty(contentImage.Value.ToString()))
                                         {
                                             program.image = contentImage.Value.ToString();
                                         }
