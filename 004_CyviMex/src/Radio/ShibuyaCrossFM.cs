@@ -94,7 +94,7 @@ namespace CyviMex.Radio
                 {
                     outPartfiles.Add(outfile);
                 }
-                // Only RecStopFfmpeg sets _recStop, and only while ffmpeg is still running, so an
+                // Only RecStop, or RecStopFfmpeg while ffmpeg is still running, sets _recStop, so an
                 // exit on its own leads to another attempt after one second.
                 if (this._recStop == false)
                 {
@@ -144,6 +144,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            _recStop = true;
             RecStopFfmpeg();
         }
 
@@ -249,12 +250,14 @@ namespace CyviMex.Radio
                     string timeTxt = regexTime.Match(output).Groups[1].ToString().Trim();
                     if(timeTxt != "")
                     {
-                        // Parses as hh:mm:ss.ff; a value in another form throws on the reader
-                        // thread, outside Rec's try.
-                        TimeSpan ts = TimeSpan.Parse(timeTxt);
-                        // Raised with no null check, so a subscriber must be attached before Rec
-                        // is called.
-                        this.MessageEvent(ts);
+                        // Parses as hh:mm:ss.ff; a value in another form is skipped.
+                        TimeSpan ts;
+                        if (TimeSpan.TryParse(timeTxt, out ts))
+                        {
+                            // Raised with no null check, so a subscriber must be attached before Rec
+                            // is called.
+                            this.MessageEvent(ts);
+                        }
                     }
                 }
             };
