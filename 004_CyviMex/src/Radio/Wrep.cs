@@ -94,8 +94,8 @@ namespace CyviMex.Radio
                 {
                     outPartfiles.Add(outfile);
                 }
-                // Only RecStopFfmpeg sets _recStop, and only while ffmpeg is still running, so an
-                // exit on its own leads to another attempt after one second.
+                // Only RecStop and RecStopFfmpeg set _recStop, the latter only while ffmpeg is still
+                // running, so an exit on its own leads to another attempt after one second.
                 if (this._recStop == false)
                 {
                     // 1秒待つ
@@ -144,6 +144,7 @@ namespace CyviMex.Radio
 
         public void RecStop()
         {
+            this._recStop = true;
             RecStopFfmpeg();
         }
 
@@ -244,11 +245,10 @@ namespace CyviMex.Radio
                     // Takes the text between " time=" and the next space in ffmpeg's progress
                     // line, e.g. "00:12:34.56".
                     string timeTxt = regexTime.Match(output).Groups[1].ToString().Trim();
-                    if(timeTxt != "")
+                    TimeSpan ts;
+                    if(timeTxt != "" && TimeSpan.TryParse(timeTxt, out ts))
                     {
-                        // Parses as hh:mm:ss.ff; a value in another form throws on the reader
-                        // thread, outside Rec's try.
-                        TimeSpan ts = TimeSpan.Parse(timeTxt);
+                        // Parsed as hh:mm:ss.ff; a value in another form is skipped.
                         // Raised with no null check, so a subscriber must be attached before Rec
                         // is called.
                         this.MessageEvent(ts);
