@@ -733,17 +733,17 @@ namespace CyviMex.UI
 
                 if (feed != null)
                 {
+                    DateTime lastAdded = CyviMex.Properties.Settings.Default.LastDatetimeAddedNotificationRss;
                     foreach (System.ServiceModel.Syndication.SyndicationItem item in feed.Items)
                     {
                         // DateTime drops the offset, so the feed's own clock time is what gets
                         // compared with the stored stamp.
                         DateTime pubDate = item.PublishDate.DateTime;
 
-                        // The threshold is the stored setting, and it moves forward with each
-                        // added item. An item is therefore added only if it is newer than every
-                        // item added before it in this pass, so feed order decides how many new
-                        // items get in.
-                        if (pubDate > CyviMex.Properties.Settings.Default.LastDatetimeAddedNotificationRss)
+                        // The threshold is the stored setting as it was before this pass, so
+                        // every newer item is added whatever the feed order. The stored stamp
+                        // moves to the newest added item.
+                        if (pubDate > lastAdded)
                         {
                             NotificationItem notificationItem = new NotificationItem();
                             notificationItem.title = "お知らせ";
@@ -779,7 +779,10 @@ namespace CyviMex.UI
 
                             // The stamp advances even when Add failed, so that item is not tried
                             // again on the next check.
-                            CyviMex.Properties.Settings.Default.LastDatetimeAddedNotificationRss = pubDate;
+                            if (pubDate > CyviMex.Properties.Settings.Default.LastDatetimeAddedNotificationRss)
+                            {
+                                CyviMex.Properties.Settings.Default.LastDatetimeAddedNotificationRss = pubDate;
+                            }
                             CyviMex.Properties.Settings.Default.Save();
                         }
                     }
