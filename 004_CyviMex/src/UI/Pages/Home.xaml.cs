@@ -30,16 +30,23 @@ namespace CyviMex.UI.Pages
         }
 
         /// <summary>
-        /// async void started from the constructor: a failure to create the environment is not
-        /// caught anywhere here, and Source is set only after the core is ready.
+        /// async void started from the constructor: a failure to create the environment is
+        /// logged here, and Source is set only after the core is ready.
         /// </summary>
         private async void InitializeWebView2()
         {
-            // The user data folder is the app's cache folder, so browser data is kept apart from
-            // other WebView2 hosts.
-            CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, mainWindow.CacheFolderPath);
-            await WebView_Home.EnsureCoreWebView2Async(env);
-            WebView_Home.Source = new Uri("https://vendor.example/cl-home-cyvimex/");
+            try
+            {
+                // The user data folder is the app's cache folder, so browser data is kept apart from
+                // other WebView2 hosts.
+                CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, mainWindow.CacheFolderPath);
+                await WebView_Home.EnsureCoreWebView2Async(env);
+                WebView_Home.Source = new Uri("https://vendor.example/cl-home-cyvimex/");
+            }
+            catch (Exception e1)
+            {
+                ErrorLogs.Write(e1, "Home.InitializeWebView2");
+            }
         }
 
         /// <summary>
