@@ -136,11 +136,13 @@ namespace CyviMex.UI.Pages.Library
 
         bool isImportFilesCanceled = false;
         bool isImportDirectoryCanceled = false;
+        int loadGeneration = 0;
         /// <summary>
         /// ライブラリからリストに表示するアイテムを取得して表示する
         /// </summary>
         private async void SetRadioLibrary()
         {
+            int generation = System.Threading.Interlocked.Increment(ref loadGeneration);
             try
             {
                 await Task.Run(async () =>
@@ -148,21 +150,25 @@ namespace CyviMex.UI.Pages.Library
                     
                     // Clearing the list and updating the total count must happen on the UI thread,
                     // before any row of the new page is added.
+                    List<DataRowView> rows = null;
                     Dispatcher.Invoke(() =>
                     {
+                        if (generation != System.Threading.Volatile.Read(ref loadGeneration)) return;
                         radioLibraryCollection.Clear();
                         RadioCount.Text = libraryDataView.Count.ToString();
+                        rows = libraryDataView.Cast<DataRowView>().ToList();
                     });
+                    if (rows == null) return;
 
                     // pageNum is 1-based, and anything below 1 is treated as the first page.
                     if (pageNum <= 0) pageNum = 1;
                     int startIndex = (pageNum - 1) * perPage;
                     int endIndex = 0;
                     if (startIndex <= 0) startIndex = 0;
-                    // Clamps a page past the end back onto the last row. For example, 250 rows
-                    // with pageNum 5 gives startIndex 400, which is reset to 249, so the last page
-                    // is shown instead of an empty one.
-                    if (startIndex >= libraryDataView.Count) startIndex = libraryDataView.Count - 1;
+                    // Clamps a page past the end back onto the last page. For example, 250 rows
+                    // with pageNum 5 gives startIndex 400, so pageNum becomes 3 and startIndex 200,
+                    // and the last page is shown instead of an empty one.
+                    if (startIndex >= libraryDataView.Count) { pageNum = Math.Max(1, GetLastPageNum()); startIndex = (pageNum - 1) * perPage; }
                     endIndex = startIndex + perPage;
                     // The window is [startIndex, endIndex), cut off at the row count. With 250
                     // rows, 100 per page and pageNum 3, that gives 200..250, so rows 200 to 249
@@ -179,8 +185,9 @@ namespace CyviMex.UI.Pages.Library
                     // Walks the whole view in its current Sort order and skips rows outside the
                     // page window. The displayed slice therefore always follows
                     // libraryDataView.Sort.
-                    foreach (DataRowView row in libraryDataView)
+                    foreach (DataRowView row in rows)
                     {
+                        if (generation != System.Threading.Volatile.Read(ref loadGeneration)) break;
                         if (cnt < startIndex || cnt >= endIndex)
                         {
                             cnt++;
@@ -286,12 +293,13 @@ namespace CyviMex.UI.Pages.Library
                         // radioLibraryCollection is bound to RadioListView and belongs to the UI
                         // thread, so every Add has to go through the Dispatcher.
                         Dispatcher.Invoke(new Action(() => {
-                            radioLibraryCollection.Add(item);
+                            if (generation == System.Threading.Volatile.Read(ref loadGeneration)) radioLibraryCollection.Add(item);
                         }));
                     }
 
                 });
                 
+                if (generation != System.Threading.Volatile.Read(ref loadGeneration)) return;
                 // Runs after every row of the page has been added, so the playing highlight and
                 // the pager are based on the finished page.
                 Dispatcher.Invoke(() =>
