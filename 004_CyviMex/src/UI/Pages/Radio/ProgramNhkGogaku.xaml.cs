@@ -122,13 +122,20 @@ namespace CyviMex.UI.Pages.Radio
             BroadcastListItems.ItemsSource = null;
             BroadcastListPanel.Visibility = Visibility.Visible;
 
-            // Not guarded; an exception here escapes an async void method and leaves the loading
-            // image visible.
-            var items = await gogaku.GetBroadcastListAsync(new Uri(program.url));
+            // An exception here is logged and the loading image is hidden.
+            try
+            {
+                var items = await gogaku.GetBroadcastListAsync(new Uri(program.url));
 
-            BroadcastListLoading_area.Visibility = Visibility.Collapsed;
+                BroadcastListLoading_area.Visibility = Visibility.Collapsed;
 
-            BroadcastListItems.ItemsSource = items;
+                BroadcastListItems.ItemsSource = items;
+            }
+            catch (Exception e)
+            {
+                BroadcastListLoading_area.Visibility = Visibility.Collapsed;
+                Common.ErrorLogs.Write(e, "Pages.Radio.Station.SettBroadcastList");
+            }
         }
 
         /// <summary>
