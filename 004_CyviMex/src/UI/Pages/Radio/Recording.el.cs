@@ -142,6 +142,31 @@ namespace CyviMex.UI.Pages.Radio
                 ErrorLogs.Write(ex, "CyviMex.UI.Pages.Radio.Recording.RecordingCollection", null);
             }
         }
+
+        protected override void InsertItem(int index, RecordListItem item)
+        {
+            lock (_lockObject) { base.InsertItem(index, item); }
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            lock (_lockObject) { base.RemoveItem(index); }
+        }
+
+        protected override void SetItem(int index, RecordListItem item)
+        {
+            lock (_lockObject) { base.SetItem(index, item); }
+        }
+
+        protected override void MoveItem(int oldIndex, int newIndex)
+        {
+            lock (_lockObject) { base.MoveItem(oldIndex, newIndex); }
+        }
+
+        protected override void ClearItems()
+        {
+            lock (_lockObject) { base.ClearItems(); }
+        }
     }
 
     /// <summary>
