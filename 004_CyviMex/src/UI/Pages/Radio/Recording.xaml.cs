@@ -113,7 +113,7 @@ namespace CyviMex.UI.Pages.Radio
             try
             {
                 // Raised before the rebuild and lowered after it, so timer ticks that arrive
-                // meanwhile skip SetRecordingItems. If an exception escapes, the flag stays true.
+                // meanwhile skip SetRecordingItems. If an exception escapes, the catch below lowers it.
                 isRecordingListChanging = true;
 
                 //現在実行中のラジオ録音一覧を取得
@@ -156,23 +156,26 @@ namespace CyviMex.UI.Pages.Radio
 
                     }
                 }
-                try
+                this.Dispatcher.Invoke(new Action(() =>
                 {
-                    if (recordingList.Count > 0)
+                    try
                     {
-                        recordingList.Clear();
+                        if (recordingList.Count > 0)
+                        {
+                            recordingList.Clear();
+                        }
                     }
-                }
-                catch
-                {
-                }
-                if (recordedItems.Count > 0)
-                {
-                    foreach (var item in recordedItems)
+                    catch
                     {
-                        recordingList.Add(item);
                     }
-                }
+                    if (recordedItems.Count > 0)
+                    {
+                        foreach (var item in recordedItems)
+                        {
+                            recordingList.Add(item);
+                        }
+                    }
+                }));
                 isRecordingListChanging = false;
                 // Each tick also retries the head of the download queue. This restarts the queue
                 // if nothing is active.
@@ -180,6 +183,7 @@ namespace CyviMex.UI.Pages.Radio
             }
             catch (Exception ex)
             {
+                isRecordingListChanging = false;
                 ErrorLogs.Write(ex, "CyviMex.UI.Pages.Radio.Recording.SetRecordingItems");
             }
         }
@@ -678,6 +682,9 @@ namespace CyviMex.UI.Pages.Radio
                     catch (Exception ex)
                     {
                         ErrorLogs.Write(ex, "CyviMex.UI.Pages.Radio.RecTimefree");
+                        timeFreeDownloadingItems.Remove(downloadListItem);
+                        downloadingList.Remove(downloadListItem);
+                        RecNextDownload();
                     }
                 }
             }
