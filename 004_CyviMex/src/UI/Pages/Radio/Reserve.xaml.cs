@@ -1354,7 +1354,7 @@ namespace CyviMex.UI.Pages.Radio
                 ErrorLogs.Write(e, "CyviMex.UI.Pages.Radio.Reserve.SetStationListRadiru");
             }
             //局リストを入力する
-            if (stations.Count > 0)
+            if (stations != null && stations.Count > 0)
             {
                 EditReserveList_station.DisplayMemberPath = "Name";
                 EditReserveList_station.SelectedIndex = 0;
@@ -1400,7 +1400,7 @@ namespace CyviMex.UI.Pages.Radio
             {
                 ErrorLogs.Write(e, "CyviMex.UI.Pages.Radio.Reserve.SetListenRadioArea");
             }
-            if (stations.Count > 0)
+            if (stations != null && stations.Count > 0)
             {
                 EditReserveList_station.DisplayMemberPath = "Name";
                 EditReserveList_station.SelectedIndex = 0;
