@@ -32,6 +32,7 @@ namespace CyviMex.UI.Pages.Radio
         /// </summary>
         private ObservableCollection<CyviMex.Radio.Shoutcast.Station> stationList = new ObservableCollection<CyviMex.Radio.Shoutcast.Station>();
         private bool isFavRadioStation;
+        private int stationListVersion;
         private CyviMex.Radio.Shoutcast shoutcast = new CyviMex.Radio.Shoutcast();
         private RadioStation station = new RadioStation();
         /// <summary>
@@ -151,6 +152,7 @@ namespace CyviMex.UI.Pages.Radio
         {
             try
             {
+                var version = ++stationListVersion;
                 stationList.Clear();
                 // Rebinding before the await means earlier results disappear at once, and the
                 // loading image is shown in their place.
@@ -160,6 +162,7 @@ namespace CyviMex.UI.Pages.Radio
 
                 var stationsList = await shoutcast.GetStationsSync(parentid);
                 var stations = stationsList;
+                if (version != stationListVersion) return;
 
                 Loading_area.Visibility = Visibility.Hidden;
                 StationItems.Visibility = Visibility.Visible;
@@ -176,7 +179,7 @@ namespace CyviMex.UI.Pages.Radio
                         // marshalled through the Dispatcher.
                         this.Dispatcher.Invoke(() =>
                         {
-                            stationList.Add(station);
+                            if (version == stationListVersion) stationList.Add(station);
                         });
                     }
                 });
