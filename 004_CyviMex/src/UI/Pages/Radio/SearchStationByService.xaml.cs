@@ -22,7 +22,7 @@ namespace CyviMex.UI.Pages.Radio
     /// A day entry whose selected and isToday changes are announced through PropertyChanged, so
     /// bound views restyle when they change.
     /// </summary>
-    public class SchedulDay
+    public class SchedulDay : System.ComponentModel.INotifyPropertyChanged
     {
         public System.DateTime day { get; set; }
         public string daytext { get; set; }
@@ -119,8 +119,8 @@ namespace CyviMex.UI.Pages.Radio
     public partial class SearchStationByService : Page
     {
         /// <summary>
-        /// This is set only from the area list's selection. Station loading is skipped while it is
-        /// null.
+        /// This is set from the area list's selection, or directly by single-area services. Station
+        /// loading is skipped while it is null.
         /// </summary>
         public CyviMex.Radio.ListAreaInfo selectedArea { get; set; }
         /// <summary>
@@ -309,11 +309,11 @@ namespace CyviMex.UI.Pages.Radio
             RadiruInfo radiru = new RadiruInfo();
             List<ListAreaInfo> area = radiru.getRadiruAriaInfo();
             this.List_area.DisplayMemberPath = "Name";
-            this.List_area.SelectedIndex = 0;
             foreach (var arr in area)
             {
                 this.List_area.Items.Add(arr);
             };
+            this.List_area.SelectedIndex = 0;
         }
 
         /// <summary>
@@ -327,7 +327,6 @@ namespace CyviMex.UI.Pages.Radio
             JsbaStationList = await jcbam.getStationInfosyncTask();
 
             this.List_area.DisplayMemberPath = "Name";
-            this.List_area.SelectedIndex = 0;
 
             List<string> areaList = new List<string>();
             // The list is cleared again after the await so that only the areas built below remain.
@@ -341,6 +340,7 @@ namespace CyviMex.UI.Pages.Radio
                     this.List_area.Items.Add(ar);
                 }
             }
+            this.List_area.SelectedIndex = 0;
             return;
         }
 
@@ -375,6 +375,7 @@ namespace CyviMex.UI.Pages.Radio
 
             ListAreaInfo lai = new ListAreaInfo("99999", "すべてのチャンネル");
             this.List_area.Items.Add(lai);
+            this.selectedArea = lai;
             SetStationList();
         }
 
@@ -386,6 +387,7 @@ namespace CyviMex.UI.Pages.Radio
 
             ListAreaInfo lai = new ListAreaInfo("0", "すべて");
             this.List_area.Items.Add(lai);
+            this.selectedArea = lai;
             SetStationList();
         }
 
@@ -397,6 +399,7 @@ namespace CyviMex.UI.Pages.Radio
 
             ListAreaInfo lai = new ListAreaInfo("0", "すべて");
             this.List_area.Items.Add(lai);
+            this.selectedArea = lai;
             SetStationList();
         }
 
@@ -688,28 +691,36 @@ namespace CyviMex.UI.Pages.Radio
             if (this.stations != null) { 
                 this.stations.Clear();
             }
-            RadikoInfo radikom = new RadikoInfo();
-            ListAreaInfo defaultArea = await radikom.getRadikoAriaInfo();
-            // The refreshed cache is stored back on the main window, so later searches reuse it.
-            mainWindow.allStation = await AllStationCollection.Refresh(mainWindow.allStation, defaultArea.Id);
-
-            StationCollection stations = RadioStation.Search(mainWindow.allStation, keyword);
-            var enableStations = new StationCollection();
-
-            foreach (var station in stations)
+            try
             {
-                // Every result gets its favourite flag, whether or not it is free to listen to
-                // outside the own area.
-                station.fav = mainWindow.RadioPage.CheckFavRadioStation(station.Service, station.Area.Id, station.Id, station.Name, station.Image);
-                //defaultArea以外で、その局を聞くことができるかを確認
-                if (station.AreaFree != "0")
+                RadikoInfo radikom = new RadikoInfo();
+                ListAreaInfo defaultArea = await radikom.getRadikoAriaInfo();
+                // The refreshed cache is stored back on the main window, so later searches reuse it.
+                mainWindow.allStation = await AllStationCollection.Refresh(mainWindow.allStation, defaultArea.Id);
+
+                StationCollection stations = RadioStation.Search(mainWindow.allStation, keyword);
+                var enableStations = new StationCollection();
+
+                foreach (var station in stations)
                 {
-                    enableStations.Add(station);
+                    // Every result gets its favourite flag, whether or not it is free to listen to
+                    // outside the own area.
+                    station.fav = mainWindow.RadioPage.CheckFavRadioStation(station.Service, station.Area.Id, station.Id, station.Name, station.Image);
+                    //defaultArea以外で、その局を聞くことができるかを確認
+                    if (station.AreaFree != "0")
+                    {
+                        enableStations.Add(station);
+                    }
                 }
+                this.stations = enableStations;
+                this.StationItems.DataContext = this.stations;
+                this.StationSelect.Visibility = Visibility.Visible;
             }
-            this.stations = stations;
-            this.StationItems.DataContext = this.stations;
-            this.StationSelect.Visibility = Visibility.Visible;
+            catch (Exception e)
+            {
+                ErrorMessage.Show("ラジオ局情報が取得できませんでした。\n" +
+                    "当ソフトウェアがインターネット通信が可能な状態かご確認ください。");
+            }
             this.StationItems.Visibility = Visibility.Visible;
             this.Loading_station.Visibility = Visibility.Hidden;
         }
