@@ -2031,9 +2031,17 @@ namespace CyviMex.UI.Pages.Radio
                             program.Image = station.Image;
                         }
 
+                        if (preDate.Date != starttime.Date)
+                        {
+                            programList.datetime = preDate;
+                            programSchedul.Add(programList);
+                            programList = new RadioProgramList();
+                            preDate = starttime;
+                        }
+
                         programList.program.Add(program);
 
-                        if (preDate.Date != starttime.Date || programSchedules.Count == (i + 1))
+                        if (programSchedules.Count == (i + 1))
                         {
                             if (programList != null)
                             {
