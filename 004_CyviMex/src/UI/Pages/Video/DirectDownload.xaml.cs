@@ -48,8 +48,7 @@ namespace CyviMex.UI.Pages.Video
         {
             foreach (var videoinfos in videoinfosList)
             {
-                videoinfos.BackgroundColor = SetRowColor();
-                this.Dispatcher.Invoke(() => DownloadlistView.Items.Insert(0, videoinfos));
+                this.Dispatcher.Invoke(() => { videoinfos.BackgroundColor = SetRowColor(); DownloadlistView.Items.Insert(0, videoinfos); });
             }
             this.Dispatcher.Invoke(() => { ResetListViewBackGround(); ResetAllDownloadPanel(); });
         }
