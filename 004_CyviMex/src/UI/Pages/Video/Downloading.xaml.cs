@@ -532,12 +532,14 @@ namespace CyviMex.UI.Pages.Video
                             ResetVideoLibrary();
                         }
 
-                        //ダウンロードリストから削除
-                        RemoveItemFromDownloadingList(item);
-
                         // Removing the item raises LibraryAddList_CollectionChanged, which closes
                         // the database connection once the queue is empty.
-                        libraryAddList.Remove(item);
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            //ダウンロードリストから削除
+                            RemoveItemFromDownloadingList(item);
+                            libraryAddList.Remove(item);
+                        });
 
                         item.StatusText = "完了";
 
@@ -643,7 +645,7 @@ namespace CyviMex.UI.Pages.Video
         {
             // Called once the downloader reports "finished". savedDirectory is the downloader's
             // working folder; its files are copied into the library folder and the folder is
-            // deleted at the end, whatever happens in between.
+            // deleted at the end, unless an error stops the processing first.
             videoinfos.Progress = 100;
             videoinfos.ProgressText = "";
             videoinfos.ESTText = "";
@@ -780,8 +782,10 @@ namespace CyviMex.UI.Pages.Video
             catch (Exception err)
             {
                 // Any failure after the working folder check lands here. The item may then stay in
-                // the downloading list, since only the library timer removes it.
+                // the downloading list, since only the library timer removes it. The working
+                // folder is kept.
                 ErrorLogs.Write(err, "CyviMex.Common.FfmpegController.DownloadprogressFinish");
+                return;
             }
 
             //ダウンロードの中間ファイルは削除する
