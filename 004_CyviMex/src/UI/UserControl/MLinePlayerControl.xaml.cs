@@ -517,7 +517,7 @@ namespace CyviMex.UI.UserControl
             try
             {
                 MusicLibraryItem item = this.SetMusicLibraryItemFromDataRowView(this.musicPlayList[this.playListId]);
-                this.PlayFile(item, mediaType);
+                this.PlayFile(item, mediaType, true);
             }
             catch (Exception ex)
             {
@@ -1308,6 +1308,8 @@ namespace CyviMex.UI.UserControl
                         {
                             this.rtmpRecording.StopPlayRtmpdump();
                         }
+                        this.isPlaying = false;
+                        this.SwitchPlayButton(this.isPlaying);
                     }
                     else
                     {
@@ -1409,9 +1411,9 @@ namespace CyviMex.UI.UserControl
         {
             try
             {
-                // Any volume change first sets the mute button to unchecked, then applies the
+                // Any volume change first unmutes when the mute button is checked, then applies the
                 // volume. The volume is saved to settings only while mplayer is running.
-                Mute(false);
+                if (MuteButton.IsChecked == true) Mute(false);
                 SetMediaPlayerVolume();
             }
             catch (Exception ex)
