@@ -701,6 +701,12 @@ namespace CyviMex.UI.UserControl
                     if (isEndReached || MediaPlayer == null)
                     {
                         isEndReached = false;
+                        if (MediaPlayer == null)
+                        {
+                            InitializeLinePlayer();
+                            MediaPlayer.Source = nowPlaying;
+                            SetMediaPlayerVolume();
+                        }
                         if (TimeLineBar.Value != 0)
                         {
                             ChangePosition(TimeLineBar.Value);
