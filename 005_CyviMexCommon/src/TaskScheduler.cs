@@ -362,7 +362,7 @@ namespace CyviMex.Common
                             ts2 = recordingInfo.program.Endtime.AddSeconds(endMargin) - timeTrigger.StartBoundary;
                             timeTrigger.ExecutionTimeLimit = ts2;
 
-                            if (recordingInfo.station.Service == "radiru")//らじるらじるは20秒放送が後ろへずれる為、補正
+                            if (recordingInfo.station.Service == "radiru" && !recordingInfo.station.isTimeFree)//らじるらじるは20秒放送が後ろへずれる為、補正
                             {
                                 timeTrigger.StartBoundary = timeTrigger.StartBoundary.AddSeconds(40);
                                 ts2 -= new TimeSpan(0, 0, 20);
