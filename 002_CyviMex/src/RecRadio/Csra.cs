@@ -31,6 +31,8 @@ namespace CyviMex.RecRadio
 
 		private System.Diagnostics.Process ffmpegProcess;
 
+		private readonly object stopLock = new object();
+
 		#endregion
 
 
@@ -134,12 +136,16 @@ namespace CyviMex.RecRadio
 		//停止
 		private void RecStopFfmpeg()
 		{
-			if (ffmpegProcess != null && !ffmpegProcess.HasExited)
+			lock (stopLock)
 			{
-				// Standard input is not redirected here, so stopping kills ffmpeg instead of
-				// asking it to quit.
-				ffmpegProcess.Kill();
-				ffmpegProcess.Close();
+				if (ffmpegProcess != null && !ffmpegProcess.HasExited)
+				{
+					// Standard input is not redirected here, so stopping kills ffmpeg instead of
+					// asking it to quit.
+					ffmpegProcess.Kill();
+					ffmpegProcess.Close();
+					ffmpegProcess = null;
+				}
 			}
 		}
 

@@ -13,6 +13,7 @@ namespace CyviMex.RecRadio
     class Shoutcast
     {
         private Process process;
+        private readonly object stopLock = new object();
 
         public delegate void MessageMethodDelegate(TimeSpan ts);
 
@@ -130,10 +131,14 @@ namespace CyviMex.RecRadio
 
         private void RecStopFfmpeg()
         {
-            if (process != null && !process.HasExited)
+            lock (stopLock)
             {
-                process.Kill();
-                process.Close();
+                if (process != null && !process.HasExited)
+                {
+                    process.Kill();
+                    process.Close();
+                    process = null;
+                }
             }
         }
 
