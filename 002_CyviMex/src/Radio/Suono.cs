@@ -257,18 +257,18 @@ namespace CyviMex.Radio
 
 					var time = match.Groups[1].ToString().Trim();
 
-					if (time != "")
+					TimeSpan Total;
+					if (time != "" && TimeSpan.TryParse(time, out Total))
 					{
 						// Adds ten seconds to the time ffmpeg reports, e.g. "00:01:00" is reported
 						// as 1 minute 10 seconds.
-						TimeSpan Total = TimeSpan.Parse(time) + new TimeSpan(0, 0, 10);
-						MessageEvent(Total);
+						MessageEvent(Total + new TimeSpan(0, 0, 10));
 					}
 					else
 					{
-						// Every log line without a time also reports thirty seconds, so the shown
+						// Every log line without a readable time reports thirty seconds, so the shown
 						// value can jump back during startup messages.
-						TimeSpan Total = TimeSpan.Parse("00:00:30");
+						Total = TimeSpan.Parse("00:00:30");
 						MessageEvent(Total);
 					}
 				}

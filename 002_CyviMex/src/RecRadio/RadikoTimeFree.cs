@@ -230,11 +230,10 @@ namespace CyviMex.RecRadio
 
                         string time = matchTime.Groups[1].ToString().Trim();
 
-                        if (time != "")
+                        TimeSpan ts;
+                        if (time != "" && TimeSpan.TryParse(time, out ts))
                         {
-                            TimeSpan ts = TimeSpan.Parse(time) + new TimeSpan(0, 0, 10);
-
-                            MessageEvent(ts); //イベントを起こす
+                            MessageEvent(ts + new TimeSpan(0, 0, 10)); //イベントを起こす
                         }
                     }
                 });

@@ -253,9 +253,9 @@ namespace CyviMex.RecRadio
 
 					var time = match.Groups[1].ToString().Trim();
 
-					if (time != "")
+					TimeSpan Total;
+					if (time != "" && TimeSpan.TryParse(time, out Total))
 					{
-						TimeSpan Total = TimeSpan.Parse(time);
 						MessageEvent(Total);
 					}
 				}

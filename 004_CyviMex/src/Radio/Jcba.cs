@@ -783,14 +783,15 @@ namespace CyviMex.Radio
                     var str = e.Data;
                     // Reads the progress time from ffmpeg's stderr status lines and adds 10
                     // seconds before reporting it. For example, "time=00:01:05.20" is reported as
-                    // 00:01:15.2. Any other non-empty line reports a fixed 30 seconds.
+                    // 00:01:15.2. Any other non-empty line, or a time that does not parse, reports
+                    // a fixed 30 seconds.
                     // MessageEvent must have a subscriber, or Invoke throws inside the handler.
                     var reg = new Regex(@" time=(.*?) ", RegexOptions.IgnoreCase);
                     var time = reg.Match(str).Groups[1].ToString().Trim();
-                    if (time != "")
+                    TimeSpan ts;
+                    if (time != "" && TimeSpan.TryParse(time, out ts))
                     {
-                        var ts = TimeSpan.Parse(time) + new TimeSpan(0, 0, 10);
-                        MessageEvent.Invoke(ts);
+                        MessageEvent.Invoke(ts + new TimeSpan(0, 0, 10));
                     }
                     else
                     {
