@@ -265,7 +265,7 @@ namespace CyviMex.Radio
         }
 
         /// <summary>
-        /// Ends the restart loop in Rec. Only RecStopFfmpeg sets it, and only while an ffmpeg
+        /// Ends the restart loop in Rec. RecStop sets it, and RecStopFfmpeg only while an ffmpeg
         /// process is still running.
         /// </summary>
         private Boolean recStop = false;
@@ -276,6 +276,7 @@ namespace CyviMex.Radio
         /// </summary>
         public void RecStop()
         {
+            recStop = true;
             RecStopFfmpeg();
         }
 
@@ -408,19 +409,21 @@ namespace CyviMex.Radio
                     // Takes the text between " time=" and the next space. A line with no match
                     // gives an empty string.
                     string hoge = time_rgex.Match(foo).Groups[1].ToString().Trim();
-                    if (hoge != "")
+                    TimeSpan nts;
+                    if (hoge != "" && TimeSpan.TryParse(hoge, out nts))
                     {
                         // For "time=00:01:05.32 " the reported value is 00:01:15.32, which is the
-                        // parsed time plus 10 seconds. A value TimeSpan cannot parse throws here.
-                        TimeSpan nts = TimeSpan.Parse(hoge)+new TimeSpan(0,0,10);
+                        // parsed time plus 10 seconds. A value TimeSpan cannot parse takes the
+                        // branch below.
+                        nts = nts+new TimeSpan(0,0,10);
 
                         // Raising the event with no subscriber throws here, so a handler must be
                         // attached before Rec is called.
                         MessageEvent(nts);
                     } else
                     {
-                        // Lines without a time, such as the startup output, report a fixed 30
-                        // seconds.
+                        // Lines without a readable time, such as the startup output, report a
+                        // fixed 30 seconds.
                         MessageEvent(TimeSpan.Parse("00:00:30"));
                     }
                 }
