@@ -773,7 +773,6 @@ namespace CyviMex.RecRadio
                     }
                 }
                 string newTitle = title;
-                bool isDel = true;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 rc.Rec(channel, newTitle, filename, user, pass, item.pfm);
@@ -890,7 +889,6 @@ namespace CyviMex.RecRadio
                     }
                 }
                 string newTitle = title;
-                bool isDel = true;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
                 rr.Rec(channel, newTitle, filename, item.pfm);
             }
@@ -920,8 +918,6 @@ namespace CyviMex.RecRadio
                     }
                 }
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
                 lr.Rec(channel, newTitle, filename, pfm);
             }
@@ -954,8 +950,6 @@ namespace CyviMex.RecRadio
                     }
                 }
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -992,8 +986,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1028,8 +1020,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1051,8 +1041,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1074,8 +1062,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1097,8 +1083,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1120,8 +1104,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1157,8 +1139,6 @@ namespace CyviMex.RecRadio
                 {
                     DateTime startDt = item.startDt;
                     string newTitle = title;
-                    bool isDel = true;
-                    DateTime onAir = item.startDt;
                     newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
     
                     string stationName = getStationName(title);
@@ -1181,8 +1161,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
@@ -1203,8 +1181,6 @@ namespace CyviMex.RecRadio
             {
                 DateTime startDt = item.startDt;
                 string newTitle = title;
-                bool isDel = true;
-                DateTime onAir = item.startDt;
                 newTitle = Share.FileName.GetRadioCopyFileName(title, startDt);
 
                 string stationName = getStationName(title);
