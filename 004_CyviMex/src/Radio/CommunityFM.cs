@@ -402,15 +402,15 @@ namespace CyviMex.Radio
             ffmpegProcess.ErrorDataReceived += (sender, e) => {
                 if (!String.IsNullOrEmpty(e.Data))
                 {
-                    var foo = e.Data;
+                    var line = e.Data;
                     var time_rgex =
                        new Regex(@" time=(.*?) ", RegexOptions.IgnoreCase);
                     
                     // Takes the text between " time=" and the next space. A line with no match
                     // gives an empty string.
-                    string hoge = time_rgex.Match(foo).Groups[1].ToString().Trim();
+                    string timeText = time_rgex.Match(line).Groups[1].ToString().Trim();
                     TimeSpan nts;
-                    if (hoge != "" && TimeSpan.TryParse(hoge, out nts))
+                    if (timeText != "" && TimeSpan.TryParse(timeText, out nts))
                     {
                         // For "time=00:01:05.32 " the reported value is 00:01:15.32, which is the
                         // parsed time plus 10 seconds. A value TimeSpan cannot parse takes the
