@@ -64,14 +64,20 @@ namespace CyviMex.Tests
         private static readonly Dictionary<Process, StringBuilder> outputs = new Dictionary<Process, StringBuilder>();
 
         /// <summary>
-        /// Starts the recorder, sends Ctrl+C (SIGINT) after the given seconds (none if negative)
-        /// and waits for it to end.
+        /// Starts the recorder, sends Ctrl+C (SIGINT) the given seconds (none if negative) after
+        /// its first progress line (or 30 s after the start if none comes), and waits for it to end.
         /// </summary>
         public static Run Recorder(int stopAfterSeconds, params string[] args)
         {
             Process p = Start("RadioRecorder.exe", args);
             if (stopAfterSeconds >= 0)
             {
+                var started = Stopwatch.StartNew();
+                while (started.Elapsed.TotalSeconds < 30 && !p.HasExited)
+                {
+                    lock (outputs[p]) if (System.Text.RegularExpressions.Regex.IsMatch(outputs[p].ToString(), @"^\d\d:\d\d:\d\d\r?$", System.Text.RegularExpressions.RegexOptions.Multiline)) break;
+                    Thread.Sleep(200);
+                }
                 if (p.WaitForExit(stopAfterSeconds * 1000))
                 {
                     return Finish(p, 0);
