@@ -166,6 +166,32 @@ namespace CyviMex.Tests
         }
 
         /// <summary>
+        /// A saved password does not open with the key written in the code alone; one saved with
+        /// that key only, as before, still opens.
+        /// </summary>
+        [Fact]
+        public void SavedPasswordNeedsTheUsersKey()
+        {
+            string saved = EncryptDecryptString.EncryptString("premium-pass", "CyviMex.radikopass");
+            string withCodeKey = null;
+            try { withCodeKey = System.Text.Encoding.UTF8.GetString(CodeKeyOnly(Convert.FromBase64String(saved), false)); }
+            catch (System.Security.Cryptography.CryptographicException) { }
+            Assert.NotEqual("premium-pass", withCodeKey);
+
+            string old = Convert.ToBase64String(CodeKeyOnly(System.Text.Encoding.UTF8.GetBytes("premium-pass"), true));
+            Assert.Equal("premium-pass", EncryptDecryptString.DecryptString(old, "CyviMex.radikopass"));
+        }
+
+        static byte[] CodeKeyOnly(byte[] data, bool encrypt)
+        {
+            var rijndael = new System.Security.Cryptography.RijndaelManaged();
+            object[] keys = { "CyviMex.radikopass", rijndael.KeySize, null, rijndael.BlockSize, null };
+            typeof(EncryptDecryptString).GetMethod("GenerateKeyFromPassword", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, keys);
+            var transform = encrypt ? rijndael.CreateEncryptor((byte[])keys[2], (byte[])keys[4]) : rijndael.CreateDecryptor((byte[])keys[2], (byte[])keys[4]);
+            return transform.TransformFinalBlock(data, 0, data.Length);
+        }
+
+        /// <summary>
         /// The reservation list reads back what the task description holds.
         /// </summary>
         [Fact]

@@ -35,6 +35,9 @@ namespace CyviMex.Common
             byte[] encBytes = encryptor.TransformFinalBlock(bytes, 0, bytes.Length);
             //後始末
             encryptor.Dispose();
+            // The key above comes from a password written in the code, so the result is also
+            // protected with the Windows user's own key; only that user can read it back.
+            encBytes = ProtectedData.Protect(encBytes, null, DataProtectionScope.CurrentUser);
 
             //バイナリデータを、Base64という方法で文字列に変換する
             return System.Convert.ToBase64String(encBytes);
@@ -58,6 +61,8 @@ namespace CyviMex.Common
 
             //Base64文字列をbyte配列に戻す
             byte[] bytes = System.Convert.FromBase64String(sourceString);
+            // Text saved before the user's key was added fails here and is decrypted as it is.
+            try { bytes = ProtectedData.Unprotect(bytes, null, DataProtectionScope.CurrentUser); } catch (CryptographicException) { }
 
             //復号化する
             System.Security.Cryptography.ICryptoTransform decryptor =
