@@ -86,6 +86,8 @@ namespace CyviMex.Common
                 // folders. Backslashes are kept, so full Windows paths still work; where "/" is
                 // the path separator itself (Mono), the path is kept as it is.
                 outfile = NoSlashInName(_outfile);
+                // A close of an earlier run's dialog on this instance does not cancel this run.
+                isCanceled = false;
                 string ffmpegOption = "";
                 // -y lets ffmpeg overwrite an existing output without asking, since nobody can
                 // answer a prompt from the hidden process.
