@@ -120,5 +120,18 @@ namespace CyviMex.Tests
             new FfmpegController().ConcatAudio(joined, pieces);
             Assert.InRange(TestHost.Duration(joined), 8.8, 9.3);
         }
+
+        /// <summary>
+        /// The frame size comes from the video stream line, past the codec tag written before it.
+        /// </summary>
+        [Fact]
+        public void VideoInfoReadsTheFrameSize()
+        {
+            string video = Path.Combine(TestHost.NewFolder(), "v.mp4");
+            RecorderTests.Shell("ffmpeg -v error -f lavfi -i testsrc=size=320x240:d=1 -c:v mpeg4 -y " + TestHost.Quote(video));
+            var info = new FfmpegController().GetVideoInfo(video);
+            Assert.Equal(320, info.width);
+            Assert.Equal(240, info.height);
+        }
     }
 }

@@ -508,10 +508,10 @@ namespace CyviMex.Common
                 minfo.video = match.Groups[1].Value;
             }
 
-            // Takes the first "x" in the video description with the digits on both sides, e.g.
-            // "1280x720" gives 1280 and 720. An empty group makes int.Parse throw, and the catch
-            // leaves 0.
-            var widthRegex = new Regex(@"([0-9]*)x([0-9]*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+            // Takes the first "x" in the video description with digits on both sides and no
+            // leading zero, e.g. "1280x720" gives 1280 and 720, while a codec tag such as
+            // "0x31637661" is passed over. With no match, int.Parse throws and the catch leaves 0.
+            var widthRegex = new Regex(@"([1-9][0-9]*)x([0-9]+)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
             match = widthRegex.Match(minfo.video);
             try
             {
