@@ -504,8 +504,8 @@ namespace CyviMex.Radio
                                 if (System.IO.File.Exists(tempPath))
                                 {
                                     CyviMex.Common.FfmpegController ff = new CyviMex.Common.FfmpegController();
-                                    // ConvertNoSync returns before the conversion has finished,
-                                    // yet the temp file is deleted right after it.
+                                    // ConvertNoSync returns only after ffmpeg has exited, so the
+                                    // temp file is no longer read when it is deleted.
                                     ff.ConvertNoSync(tempPath, outFileName, "-acodec copy");
                                     if (System.IO.File.Exists(tempPath)) System.IO.File.Delete(tempPath);
                                     // isStoped becomes true only when the temp file existed at
